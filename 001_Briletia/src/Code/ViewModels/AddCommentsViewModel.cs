@@ -1,0 +1,117 @@
+using System;
+using System.Threading.Tasks;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
+using System.Collections.Generic;
+using MvvmCross.Plugins.Messenger;
+using Newtonsoft.Json;
+
+namespace Briletia.Code.ViewModels
+{
+    public class AddCommentsViewModel : BaseViewModel
+    {
+        /// <summary>
+        /// Read once from Constants when the view model is built, so later changes to Constants do
+        /// not reach an open screen.
+        /// </summary>
+        int tensionID, proposalID, proposalstatusID;
+
+        public AddCommentsViewModel()
+        {
+            ViewTitle = "Post Comment";
+            tensionID = Constants.Comments_TensionID;
+            proposalID = Constants.Comments_ProposalID;
+            proposalstatusID = Constants.Comments_ProposalStatusID;
+        }
+
+        string _CommentText;
+        public string CommentText
+        {
+            get
+            {
+                return _CommentText;
+            }
+            set
+            {
+                _CommentText = value;
+                RaisePropertyChanged(() => CommentText);
+            }
+        }
+
+        public IMvxCommand PostCommand
+        {
+            get
+            {
+                // A new command is built on each read of the property. Nothing happens when
+                // offline, with no message shown.
+                return new MvxCommand(async () =>
+                {
+                    if (HttpBase.IsConnected())
+                    {
+                        await PostClick();
+                    }
+                });
+            }
+        }
+
+        async Task PostClick()
+        {
+            try
+            {
+                // Only null or empty text is rejected; whitespace-only text is still posted.
+                if (string.IsNullOrEmpty(CommentText))
+                {
+                    UserDialog.ShowAlert("Please enter Comment");
+                    return;
+                }
+                var posttens = new Dictionary<string, string>();
+                posttens.Add("TensionId", tensionID.ToString());
+                posttens.Add("ProposalId", proposalID.ToString());
+                posttens.Add("ProposalStatus", proposalstatusID.ToString());
+                posttens.Add("ProposalRemarks", CommentText);
+                // Throws if no login response is held or its Table is empty; the catch below
+                // swallows that.
+                posttens.Add("CreatedBy", Constants.LoginResponseObj.Table[0].GLOBALID);
+
+                UserDialog.ShowDialog();
+
+                var httpResp = await HttpBase.GetHttpResponse("Nll_InsertProposalRemarks"
+                   , posttens);
+
+                // This exact text is taken as the service's failure reply, so it must match what
+                // HttpBase returns.
+                if (!string.IsNullOrEmpty(httpResp) && httpResp != "Something wrong happened, please try again.")
+                {
+                    var newTenDeserialized = JsonConvert.DeserializeObject<NewTenReponse>(httpResp);
+                    if (newTenDeserialized != null)
+                    {
+                        // The "pop" parameter is passed to close this screen after the post
+                        // succeeds.
+                        ShowViewModel<AddCommentsViewModel>(new { pop = "pop" });
+                        UserDialog.ShowAlert("Comment posted successfully");
+                        var updateMessenger = new UpdateMessenger(this, "Post Comment");
+                        // Other screens listening for UpdateMessenger refresh when they get this
+                        // message.
+                        Mvx.Resolve<IMvxMessenger>().Publish(updateMessenger);
+                    }
+                    else
+                    {
+                        UserDialog.ShowAlert("Failed to create Comment.");
+                    }
+                }
+                else
+                {
+                    UserDialog.ShowAlert("Failed to create Comment.");
+                }
+
+                // Skipped if an exception is thrown after ShowDialog, leaving the loading dialog
+                // on screen.
+                UserDialog.HideDialog();
+            }
+            catch (Exception ex)
+            {
+                string m = ex.Message.ToString();
+            }
+        }
+    }
+}
