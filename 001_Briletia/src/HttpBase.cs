@@ -412,7 +412,7 @@ namespace Briletia
         /// Returns string.Empty on failure or when the service returns no rows. Callers must treat
         /// empty as "role unknown".
         /// </summary>
-        internal static async Task<string> GetRoleID(string globalID, string circleId, string tensionID, string proposalID)
+        internal static async Task<string> GetRoleID(string globalID, string circleId = null, string tensionID = null, string proposalID = null)
         {
             var roleID = string.Empty;
 

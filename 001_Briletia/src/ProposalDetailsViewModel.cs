@@ -932,7 +932,7 @@ namespace Briletia
                     {
                         // On success the screen is asked to pop, and an UpdateMessenger tagged
                         // "Smart Proposal" is published so subscribers can refresh.
-                        this.ShowViewModel<ProposalDetailsViewModel>(new a<String>("pop"));
+                        this.ShowViewModel<ProposalDetailsViewModel>(new { pop = "pop" });
                         UserDialog.ShowAlert("Smart Proposal updated");
                         UpdateMessenger _updateMessenger = new UpdateMessenger(this, "Smart Proposal");
                         Mvx.Resolve<IMvxMessenger>().Publish(_updateMessenger);

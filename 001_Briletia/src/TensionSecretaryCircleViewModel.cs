@@ -5,12 +5,10 @@ using MvvmCross.Platform;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 
-using Briletia.Messenger_Models;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Plugin.Connectivity;
 using System.Collections.ObjectModel;
-using Briletia.Models;
 using System.Linq;
 using System.Windows.Input;
 using Plugin.DeviceInfo;
@@ -532,7 +530,7 @@ namespace Briletia
 
         /// <summary>
         /// The service name depends on the mode. An empty response, or one equal to
-        /// Constants.Error, leaves the list untouched and shows no alert. Only a JSON failure or a
+        /// Constants.ERROR_STRING, leaves the list untouched and shows no alert. Only a JSON failure or a
         /// null result shows the error alert.
         /// </summary>
         async Task GetTensionSecretaryCircleData(Dictionary<string, string> postParameters)
@@ -550,7 +548,7 @@ namespace Briletia
 
             var serviceResponse = await HttpBase.GetHttpResponse(url, postParameters);
 
-            if (!string.IsNullOrEmpty(serviceResponse) && serviceResponse != Constants.Error)
+            if (!string.IsNullOrEmpty(serviceResponse) && serviceResponse != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -565,12 +563,12 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert(Constants.Error);
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch
                 {
-                    UserDialog.ShowAlert(Constants.Error);
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
         }
