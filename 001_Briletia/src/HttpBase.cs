@@ -16,7 +16,7 @@ namespace Briletia
 {
     public static class HttpBase
     {
-        static string BaseURL = "https://services.example/MobileApi/Myservice.asmx/";
+        static string BaseURL = Environment.GetEnvironmentVariable("BRILETIA_SERVICE_URL") ?? "https://services.example/MobileApi/Myservice.asmx/";
 
 		/// <summary>
 		/// This one source is shared by every request for the life of the app. Cancelling it would
