@@ -27,7 +27,19 @@ namespace Briletia
         TimePicker,
         LabelText,
         Plot,
-        RadioGroup
+        RadioGroup,
+        MultiImageCell,
+        SecondaryHeaderCell,
+        ImageCell,
+        TertiaryHeaderCell,
+        IconTextCell,
+        TensionNameAliasCell,
+        RoundImageCell,
+        EditDate,
+        // The names the Android adapter uses for the spinner, text and date rows.
+        Drop = LabelSpinner,
+        EditText = LabelTextEdit,
+        Date = DatePicker
     }
 
     public enum InputType

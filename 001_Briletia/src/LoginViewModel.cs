@@ -16,14 +16,18 @@ namespace Briletia
         public LoginViewModel()
         {
             ViewTitle = "Sign In";
-            LoginTypes = new List<string> { Constants.ORG_RADIO_STR, Constants.GLOBAL_RADIO_STR };
-            _SelectedLoginType = Constants.ORG_RADIO_STR;
+            LoginTypes = new List<DropDownTable>
+            {
+                new DropDownTable { Value = 0, Text = Constants.ORG_RADIO_STR },
+                new DropDownTable { Value = 1, Text = Constants.GLOBAL_RADIO_STR }
+            };
+            _SelectedLoginType = LoginTypes[0];
         }
 
-        public List<string> LoginTypes { get; private set; }
+        public List<DropDownTable> LoginTypes { get; private set; }
 
-        string _SelectedLoginType;
-        public string SelectedLoginType
+        DropDownTable _SelectedLoginType;
+        public DropDownTable SelectedLoginType
         {
             get { return _SelectedLoginType; }
             set { _SelectedLoginType = value; RaisePropertyChanged(() => SelectedLoginType); }
@@ -62,7 +66,7 @@ namespace Briletia
             postParameters.Add("Password", Password ?? "");
             // The Global ID kind checks the name given against GLOBALID, the other against the
             // user name.
-            postParameters.Add("LoginType", SelectedLoginType == Constants.GLOBAL_RADIO_STR ? "GLOBALID" : "AD");
+            postParameters.Add("LoginType", SelectedLoginType.Text == Constants.GLOBAL_RADIO_STR ? "GLOBALID" : "AD");
 
             UserDialog.ShowDialog();
             var result = await HttpBase.GetHttpResponse("NllIS_UserLogin", postParameters);

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace Briletia.Tests
+{
+    /// <summary>
+    /// The app on the phone's stand-in against a fresh service, with its own data folder; a
+    /// restart keeps the folder, as a phone keeps its app's data.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        readonly TestService service = new TestService();
+        readonly string folder = Path.Combine(Path.GetTempPath(), "briletia-" + Guid.NewGuid().ToString("N"));
+        Device.Device device;
+
+        public Phone()
+        {
+            Screen = Restart();
+        }
+
+        public string Screen { get; private set; }
+
+        public string Restart()
+        {
+            device?.Dispose();
+            device = new Device.Device(folder);
+            return Screen = device.Start();
+        }
+
+        /// <summary>
+        /// The touches in turn; the screen after the last.
+        /// </summary>
+        public string Do(params string[] touches)
+        {
+            foreach (var touch in touches)
+                Screen = device.Touch(touch);
+            return Screen;
+        }
+
+        public string SignIn(string user = "asha", string password = "asha123")
+        {
+            return Do("type edt_user_name " + user, "type edt_password " + password, "tap btn_sign_in");
+        }
+
+        /// <summary>
+        /// The line of the screen that starts with the text given.
+        /// </summary>
+        public string Line(string start)
+        {
+            return Screen.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(start)) ?? "";
+        }
+
+        public void Dispose()
+        {
+            device.Dispose();
+            service.Dispose();
+            Directory.Delete(folder, true);
+        }
+    }
+}
