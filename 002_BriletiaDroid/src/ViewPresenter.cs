@@ -32,6 +32,11 @@ namespace Briletia.Droid
             { typeof(CommentsViewModel), typeof(CommentsView) },
             { typeof(TensionSecretaryCircleViewModel), typeof(TensionSecretaryCircleFragment) },
             { typeof(TensionOwnerwiseViewModel), typeof(TensionOwnerwiseFragment) },
+            { typeof(TensionStatisticsViewModel), typeof(TensionStatisticsView) },
+            { typeof(SuggestionsViewModel), typeof(SuggestionsView) },
+            { typeof(NewSuggestionViewModel), typeof(NewSuggestionView) },
+            { typeof(NewProposalViewModel), typeof(NewProposalView) },
+            { typeof(ProposalDetailsViewModel), typeof(ProposalDetailsView) },
         };
 
         public void Show(MvxViewModelRequest request)

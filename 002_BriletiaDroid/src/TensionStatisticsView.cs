@@ -1,0 +1,71 @@
+using Android.OS;
+using Android.Support.Design.Widget;
+using Android.Support.V4.App;
+using Android.Support.V7.App;
+using Android.Views;
+using Android.Widget;
+using MvvmCross.Binding.Droid.BindingContext;
+using MvvmCross.Binding.Droid.Views;
+using MvvmCross.Droid.Support.V4;
+
+namespace Briletia.Droid{
+    /// <summary>
+    /// Analytics by status, of tensions or of proposals: a row for each status, whose button opens
+    /// the inbox for it, and a filter panel opened from the menu.
+    /// </summary>
+    public class TensionStatisticsView:MvxFragment{
+        private View view;
+        private TensionStatisticsViewModel tensionStatisticsViewModel;
+		private MvxListView mListView;
+        private BaseActivity activity;
+        private CustomEditAdapter mAdapter;
+
+        public override void OnCreate(Bundle savedInstanceState){
+			base.OnCreate(savedInstanceState);
+            // Required, or OnCreateOptionsMenu and OnOptionsItemSelected are never called for this
+            // fragment.
+            HasOptionsMenu = true;
+		}
+
+		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState){
+			base.OnCreateView(inflater, container, savedInstanceState);
+			view = this.BindingInflate(Resource.Layout.frm_tension_statistics, null);
+            tensionStatisticsViewModel = ViewModel as TensionStatisticsViewModel;
+            activity = (BaseActivity)Activity;
+            activity.SupportActionBar.SetDisplayHomeAsUpEnabled(true);
+            activity.SupportActionBar.SetDisplayShowHomeEnabled(true);
+            activity.UpdateTitle(tensionStatisticsViewModel.ViewTitle);
+			mListView = view.FindViewById<MvxListView>(Resource.Id.typeSelectListView);
+            // Must follow the view model lookup, because the adapter is built from its
+            // FilterItemSource.
+            mAdapter = new CustomEditAdapter(Activity, BindingContext as IMvxAndroidBindingContext,tensionStatisticsViewModel, tensionStatisticsViewModel.FilterItemSource);
+			mListView.Adapter = mAdapter;
+            // Lets focusable views inside list rows take focus instead of the whole row.
+            mListView.ItemsCanFocus = true;
+			return view;
+		}
+
+        public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater){
+			// Clear first so items from the activity or an earlier inflate are not duplicated.
+			menu.Clear();
+			inflater.Inflate(Resource.Menu.menu_filter_bubble, menu);
+			var item = menu.FindItem(Resource.Id.menuFilter_filter);
+			base.OnCreateOptionsMenu(menu, inflater);
+		}
+
+		public override bool OnOptionsItemSelected(IMenuItem item)
+		{
+			var itemId = item.ItemId;
+			if (itemId == Resource.Id.menuFilter_filter)
+			{
+				tensionStatisticsViewModel.FilterBtnCommand.Execute();
+                // Makes Android rebuild the menu through OnCreateOptionsMenu, so it reflects the
+                // state after the filter command runs.
+                activity.SupportInvalidateOptionsMenu();
+				// Returning true marks the item as handled, so it is not passed on.
+				return true;
+			}
+			return base.OnOptionsItemSelected(item);
+		}
+	}
+}
