@@ -75,7 +75,7 @@ namespace Briletia
                 });
             }
 
-            ShowViewModel<ProposalDetailsViewModel>(new { TenId = obj.TenId, Circle = obj.Circle, ProposalId = obj.ProposalId });
+            ShowViewModel<ProposalDetailsViewModel>(new { tensionid = obj.TenId, circleid = obj.Circle, proposalid = obj.ProposalId });
         }
 
         ObservableCollection<ListViewItem> _FilterItemSource;

@@ -168,7 +168,7 @@ namespace Briletia
             {
                 _token = Mvx.Resolve<IMvxMessenger>().Subscribe<UpdateMessenger>(async message => await OnUpdateMessage(message));
             }
-            ShowViewModel<TensionDetailsViewModel>(new { obj.TenId, obj.CircleID });
+            ShowViewModel<TensionDetailsViewModel>(new { tensionid = obj.TenId, circleid = obj.CircleID });
         }
 
         /// <summary>

@@ -128,13 +128,13 @@ namespace Briletia
                         NewPropItemSource.Add(ValueinLacTextBox);
                         NewPropItemSource.Add(DueDateDatePicker);
 
-                        // On Android each spinner that has items but no selection starts on its
-                        // first item.
+                        // On Android each editable spinner that has items but no selection starts
+                        // on its first item; the circle row only shows the tension's circle.
                         if (Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform == Plugin.DeviceInfo.Abstractions.Platform.Android)
                         {
                             foreach (var itemSource in NewPropItemSource)
                             {
-                                if (itemSource.EditableCellType == CellTypes.LabelSpinner && itemSource.SelectedItem == null && itemSource.Items != null && itemSource.Items.Count > 0)
+                                if (itemSource.IsEditable && itemSource.EditableCellType == CellTypes.LabelSpinner && itemSource.SelectedItem == null && itemSource.Items != null && itemSource.Items.Count > 0)
                                 {
                                     itemSource.SelectedItem = itemSource.Items[0];
                                 }

@@ -266,9 +266,8 @@ namespace Briletia
                 x.Add("TensionType", GetValue(TensionTypeComboBox.Text));
                 x.Add("TensionName", GetValue(TensionNameTextBox.Text));
                 x.Add("CircleId", GetValue(CircleComboBox.Text));
-                // The logged-in user's GLOBALID is sent as owner and creator, not the owner picked
-                // in the form.
-                x.Add("TensionOwner", GetValue(Constants.LoginResponseObj.Table[0].GLOBALID));
+                // The owner picked in the form is sent as owner and the logged-in user as creator.
+                x.Add("TensionOwner", GetOwnerValue(TensionOwnerComboBox.Text));
                 // An empty draft proposal is sent as "", not as "0" the way GetValue would send
                 // it.
                 x.Add("TensionDraftProposal", DraftProposalTextBox.Text == null ? "" : DraftProposalTextBox.Text);

@@ -675,9 +675,7 @@ namespace Briletia
                                             if (t1 == null)
                                                 t1 = UOMComboBox.Items[0];
                                             UOMComboBox_Prop.SelectedItem = t1;
-                                            // The proposal value is filled from the tension's
-                                            // Value, not from a proposal field.
-                                            ValueTextbox.Text = currentTension.Value;
+                                            ValueTextbox.Text = currentProposal.Value;
 
 
                                             InvokeOnMainThread(() =>
@@ -859,11 +857,10 @@ namespace Briletia
                 UserDialog.ShowAlert("please enter valid Proposal");
                 return;
             }
-            // These checks read the tension-side fields (CircleComboBox, QuantityTextBox,
-            // ValueinLacTextBox), while the request below posts the proposal-side fields.
-            // CircleComboBox and ProposalAssignToComboBox must have a SelectedItem, or this
-            // throws.
-            if (CircleComboBox.SelectedItem.Value == -1)
+            // These checks read the proposal-side fields that the request below posts.
+            // ProposalCircleComboBox and ProposalAssignToComboBox must have a SelectedItem, or
+            // this throws.
+            if (ProposalCircleComboBox.SelectedItem.Value == -1)
             {
                 UserDialog.ShowAlert("please select Circle");
                 return;
@@ -875,13 +872,13 @@ namespace Briletia
                 return;
             }
 
-            if (!ValidationUtility.IsDecimal(QuantityTextBox.Text))
+            if (!ValidationUtility.IsDecimal(QuantityTextbox_Prop.Text))
             {
                 UserDialog.ShowAlert("Please enter Quantity in decimal format.");
                 return;
             }
 
-            if (!ValidationUtility.IsDecimal(ValueinLacTextBox.Text))
+            if (!ValidationUtility.IsDecimal(ValueTextbox.Text))
             {
                 UserDialog.ShowAlert("Please enter Value in decimal format.");
                 return;

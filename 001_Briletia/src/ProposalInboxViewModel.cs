@@ -106,8 +106,8 @@ namespace Briletia
 					{
 						await OnUpdateMessage(message);
 					});
-			// The circle of the chosen row travels as FromPage to the details screen.
-			ShowViewModel<ProposalDetailsViewModel>(new { tenId = obj.TenId, FromPage = obj.Circle, proposalId = obj.ProposalId });
+			// The details screen gets the row's circle name as its circle.
+			ShowViewModel<ProposalDetailsViewModel>(new { tensionid = obj.TenId, circleid = obj.Circle, proposalid = obj.ProposalId });
 		}
 		public IMvxCommand FiterSubmitCommand
 		{

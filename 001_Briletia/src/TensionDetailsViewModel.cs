@@ -664,13 +664,13 @@ namespace Briletia
                 });
             }
 
-            // The circle head passed on is whatever the circle row's subtitle currently shows.
+            // The circle name passed on is whatever the circle row's subtitle currently shows.
             ShowViewModel<NewProposalViewModel>(new
             {
-                tensionId = tensionID,
-                circleId = circleID,
-                dueDate = TensionDuedateDatePicker.Text,
-                circleHead = CircleComboBox.SubTitle
+                tenid = tensionID,
+                circleid = circleID,
+                date = TensionDuedateDatePicker.Text,
+                circlename = CircleComboBox.SubTitle
             });
         }
 
@@ -740,9 +740,9 @@ namespace Briletia
 
             ShowViewModel<ProposalDetailsViewModel>(new
             {
-                tensionId = obj.TenId,
-                circleId = obj.Circle,
-                proposalId = obj.ProposalId
+                tensionid = obj.TenId,
+                circleid = obj.Circle,
+                proposalid = obj.ProposalId
             });
         }
 

@@ -169,12 +169,12 @@ namespace Briletia
             ToDateDatePicker = new ListViewItem { Index = 5, Title = "To Date", DefaultCellType = CellTypes.LabelLabel, EditableCellType = CellTypes.DatePicker, IsEditable = true, MinDate = DateTime.Now.AddYears(-2), MaxDate = DateTime.Now.AddYears(2) };
         }
 
-        public void Init(bool isProposalStatistics)
+        public void Init(bool isProposal)
         {
-            IsProposalStatistics = isProposalStatistics;
+            IsProposalStatistics = isProposal;
             // Content and the ViewTitle and owner spinner titles set below all switch on the same
             // flag, so the two modes must stay in step here.
-            Content = isProposalStatistics ? "Resp. Person-FH" : "Owner-FH";
+            Content = isProposal ? "Resp. Person-FH" : "Owner-FH";
 
             if (IsProposalStatistics)
             {
@@ -482,11 +482,11 @@ namespace Briletia
             {
                 // Proposal mode passes only the selected circle or "%", while tension mode below
                 // passes the full comma list when "all" is chosen.
-                ShowViewModel<ProposalInboxViewModel>(new { pageType = "Proposal Resp Person", typeGroup = obj.Globalid, circle = GetCircleForProp(), groupID = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"), toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy") });
+                ShowViewModel<ProposalInboxViewModel>(new { fromPage = "Proposal Resp Person", tensionOwner = obj.Globalid, circleId = GetCircleForProp(), circleGid = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"), toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy") });
             }
             else
             {
-                ShowViewModel<TensionInboxViewModel>(new { pageType = "Tensions Owner Wise", typeGroup = obj.Globalid, circle = GetCircleValue(), groupID = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"), toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy") });
+                ShowViewModel<TensionInboxViewModel>(new { fromPage = "Tensions Owner Wise", tensionOwner = obj.Globalid, circleId = GetCircleValue(), circleGid = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"), toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy") });
             }
         }
 

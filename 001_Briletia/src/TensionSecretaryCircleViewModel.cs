@@ -261,9 +261,9 @@ namespace Briletia
         /// loaded. The request uses created-date type "0" and runs from 60 days ago to today. For
         /// example, 10 Mar 2024 gives FromDate "10 Jan 2024".
         /// </summary>
-        public void Init(bool isProposalStatistics)
+        public void Init(bool isProposal)
         {
-            IsProposalStatistics = isProposalStatistics;
+            IsProposalStatistics = isProposal;
             Content = "Sec-Circle";
 
             if (IsProposalStatistics)
@@ -730,7 +730,7 @@ namespace Briletia
         }
 
         /// <summary>
-        /// Opens the matching inbox for the tapped row with the current group and dates. GLOBALID
+        /// Opens the matching inbox for the tapped row with the current group and dates. The owner
         /// is sent as "%", so all owners are included.
         /// </summary>
         void ExecuteSelectItemCommand(SecretaryCircleTable obj)
@@ -749,24 +749,24 @@ namespace Briletia
             {
                 ShowViewModel<ProposalInboxViewModel>(new
                 {
-                    previousPage = "Proposal Secretary-Circle",
-                    GLOBALID = "%",
-                    CircleID = obj.CirId,
-                    GroupName = GetGroupValue(),
-                    FromDate = FromDateDatePicker.Text,
-                    ToDate = ToDateDatePicker.Text
+                    fromPage = "Proposal Secretary-Circle",
+                    tensionOwner = "%",
+                    circleId = obj.CirId,
+                    circleGid = GetGroupValue(),
+                    fromDate = FromDateDatePicker.Text,
+                    toDate = ToDateDatePicker.Text
                 });
             }
             else
             {
                 ShowViewModel<TensionInboxViewModel>(new
                 {
-                    previousPage = "Tension Secretary-Circle",
-                    GLOBALID = "%",
-                    CircleID = obj.CirId,
-                    GroupName = GetGroupValue(),
-                    FromDate = FromDateDatePicker.Text,
-                    ToDate = ToDateDatePicker.Text
+                    fromPage = "Tension Secretary-Circle",
+                    tensionOwner = "%",
+                    circleId = obj.CirId,
+                    circleGid = GetGroupValue(),
+                    fromDate = FromDateDatePicker.Text,
+                    toDate = ToDateDatePicker.Text
                 });
             }
         }

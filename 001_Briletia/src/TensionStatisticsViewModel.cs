@@ -111,9 +111,9 @@ namespace Briletia
         /// Sets the mode before anything else. The title, the owner parameter key and the service
         /// name used later all depend on it.
         /// </summary>
-        public void Init(bool isProposalStatistics)
+        public void Init(bool isProposal)
         {
-            IsProposalStatistics = isProposalStatistics;
+            IsProposalStatistics = isProposal;
 
             if (IsProposalStatistics)
             {
@@ -516,26 +516,26 @@ namespace Briletia
             {
                 ShowViewModel<ProposalInboxViewModel>(new
                 {
-                    nt = "Proposal Analytics",
-                    st = item.StatusId.ToString(),
-                    to = GetOwnerValue(TensionOwnerComboBox.Text),
-                    c = GetCircleValue(),
-                    sg = GetGroupValue(),
-                    fd = FromDateDatePicker.Text,
-                    td = ToDateDatePicker.Text
+                    fromPage = "Proposal Analytics",
+                    finalStatus = item.StatusId.ToString(),
+                    tensionOwner = GetOwnerValue(TensionOwnerComboBox.Text),
+                    circleId = GetCircleValue(),
+                    circleGid = GetGroupValue(),
+                    fromDate = FromDateDatePicker.Text,
+                    toDate = ToDateDatePicker.Text
                 });
             }
             else
             {
                 ShowViewModel<TensionInboxViewModel>(new
                 {
-                    nt = "Tension Analytics",
-                    st = item.StatusId.ToString(),
-                    to = GetOwnerValue(TensionOwnerComboBox.Text),
-                    c = GetCircleValue(),
-                    sg = GetGroupValue(),
-                    fd = FromDateDatePicker.Date.ToString("dd MMM yyyy"),
-                    td = ToDateDatePicker.Date.ToString("dd MMM yyyy")
+                    fromPage = "Tension Analytics",
+                    finalStatus = item.StatusId.ToString(),
+                    tensionOwner = GetOwnerValue(TensionOwnerComboBox.Text),
+                    circleId = GetCircleValue(),
+                    circleGid = GetGroupValue(),
+                    fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"),
+                    toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy")
                 });
             }
         } 
