@@ -82,7 +82,7 @@ namespace Briletia.Device
                 case "type":
                     var field = Find(words[1]);
                     int row;
-                    if (field is ListView && words.Length > 3 && int.TryParse(words[2], out row))
+                    if (field is ListView && words.Length > 2 && int.TryParse(words[2], out row))
                         return Type(Row(field, row).Descendants().OfType<EditText>().FirstOrDefault(v => Shown(v)), string.Join(" ", words.Skip(3)));
                     return Type(field as EditText, rest);
                 case "row":

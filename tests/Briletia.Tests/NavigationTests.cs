@@ -47,7 +47,10 @@ namespace Briletia.Tests
             using (var phone = new Phone())
             {
                 phone.SignIn();
-                var due = phone.Do("tap btn_tension_analytics", "row lv_results 1");
+                var counts = phone.Do("tap btn_tension_analytics");
+                Assert.Contains("[0] Not Due | 1 | 12 | 1.5 | <VIEW>", counts);
+                Assert.Contains("[3] Dropped | 1 | 3 | 0.4 | <VIEW>", counts);
+                var due = phone.Do("row lv_results 1");
                 Assert.Contains("[0] (due) | TEN-0002", due);
                 Assert.DoesNotContain("TEN-0001", due);
 

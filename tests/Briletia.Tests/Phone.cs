@@ -38,6 +38,14 @@ namespace Briletia.Tests
             return Screen;
         }
 
+        /// <summary>
+        /// The screen as it stands, after the app's background work.
+        /// </summary>
+        public string Look()
+        {
+            return Screen = device.Screen();
+        }
+
         public string SignIn(string user = "asha", string password = "asha123")
         {
             return Do("type edt_user_name " + user, "type edt_password " + password, "tap btn_sign_in");

@@ -4,6 +4,8 @@ using Android.App;
 using Briletia.Droid;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Briletia.Tests
 {
     public class StartTests
