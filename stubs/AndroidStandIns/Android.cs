@@ -323,8 +323,6 @@ namespace Android.App
 
         public string Title { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
 
         public MenuInflater MenuInflater => new MenuInflater(this);
@@ -382,7 +380,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Application.Current.Finished(this);
         }
     }

@@ -250,12 +250,9 @@ namespace MvvmCross.Binding.Droid.Views
         public MvxAdapter(Context context, IMvxAndroidBindingContext bindingContext)
         {
             Context = context;
-            BindingContext = bindingContext;
         }
 
         public Context Context { get; private set; }
-
-        public IMvxAndroidBindingContext BindingContext { get; private set; }
 
         public int ItemTemplateId { get; set; }
 

@@ -127,11 +127,6 @@ namespace Android.Support.V4.App
                 _backStack.Push(record);
         }
 
-        public void PopBackStack()
-        {
-            PopBackStackImmediate();
-        }
-
         public bool PopBackStackImmediate()
         {
             if (_backStack.Count == 0)

@@ -1,5 +1,5 @@
-// Stand-in for MvvmCross.Platform's Mvx static and its simple IoC container: singletons and
-// types registered by interface, resolved by interface.
+// Stand-in for MvvmCross.Platform's Mvx static and its simple IoC container: singletons
+// registered by interface, resolved by interface.
 using System;
 using System.Collections.Generic;
 using MvvmCross.Platform.IoC;
@@ -13,19 +13,9 @@ namespace MvvmCross.Platform
             return (T)MvxSimpleIoCContainer.Instance.Resolve(typeof(T));
         }
 
-        public static bool CanResolve<T>() where T : class
-        {
-            return MvxSimpleIoCContainer.Instance.CanResolve(typeof(T));
-        }
-
         public static void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class
         {
             MvxSimpleIoCContainer.Instance.Register(typeof(TInterface), () => instance);
-        }
-
-        public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface, new()
-        {
-            MvxSimpleIoCContainer.Instance.Register(typeof(TInterface), () => new TType());
         }
     }
 }
@@ -50,12 +40,6 @@ namespace MvvmCross.Platform.IoC
         {
             lock (_resolvers)
                 _resolvers[type] = resolver;
-        }
-
-        public bool CanResolve(Type type)
-        {
-            lock (_resolvers)
-                return _resolvers.ContainsKey(type);
         }
 
         public object Resolve(Type type)

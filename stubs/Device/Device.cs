@@ -83,7 +83,7 @@ namespace Briletia.Device
                     var field = Find(words[1]);
                     int row;
                     if (field is ListView && words.Length > 2 && int.TryParse(words[2], out row))
-                        return Type(Row(field, row).Descendants().OfType<EditText>().FirstOrDefault(v => Shown(v)), string.Join(" ", words.Skip(3)));
+                        return Type(Row(field, row).Descendants().OfType<EditText>().FirstOrDefault(v => v.IsShown), string.Join(" ", words.Skip(3)));
                     return Type(field as EditText, rest);
                 case "row":
                     var list = Find(words[1]);
@@ -95,15 +95,15 @@ namespace Briletia.Device
                     }
                     if (list is MvxListView && ((MvxListView)list).PerformItemClick(position))
                         return null;
-                    return Row(list, position).Descendants().Any(v => Shown(v) && v.PerformClick()) ? null : "nothing happens";
+                    return Row(list, position).Descendants().Any(v => v.IsShown && v.PerformClick()) ? null : "nothing happens";
                 case "pick":
                     var target = Find(words[1]);
                     if (target is ListView)
-                        return Pick(Row(target, int.Parse(words[2])).Descendants().OfType<MvxSelectionView>().FirstOrDefault(v => Shown(v)), string.Join(" ", words.Skip(3)));
+                        return Pick(Row(target, int.Parse(words[2])).Descendants().OfType<MvxSelectionView>().FirstOrDefault(v => v.IsShown), string.Join(" ", words.Skip(3)));
                     return Pick(target as MvxSelectionView, rest);
                 case "date":
                     var date = DateTime.ParseExact(string.Join(" ", words.Skip(3)), "dd MMM yyyy", CultureInfo.InvariantCulture);
-                    if (!Row(Find(words[1]), int.Parse(words[2])).Descendants().Any(v => Shown(v) && v.PerformClick() && DatePickerDialog.Showing != null))
+                    if (!Row(Find(words[1]), int.Parse(words[2])).Descendants().Any(v => v.IsShown && v.PerformClick() && DatePickerDialog.Showing != null))
                         return "no date to pick there";
                     DatePickerDialog.Showing.Pick(date);
                     return null;
@@ -177,14 +177,6 @@ namespace Briletia.Device
         {
             var drawer = view as DrawerLayout;
             return drawer == null ? view.Children.ToList() : new List<View> { drawer.GetChildAt(drawer.IsOpen ? 1 : 0) };
-        }
-
-        static bool Shown(View view)
-        {
-            for (var v = view; v != null; v = v.Parent)
-                if (v.Visibility != ViewStates.Visible)
-                    return false;
-            return true;
         }
 
         /// <summary>
