@@ -26,18 +26,10 @@ namespace Android.OS
     {
         public static Looper MainLooper { get; } = new Looper();
 
-        long _handled;
-
-        /// <summary>
-        /// How many actions have run; the device watches it to know when the app is idle.
-        /// </summary>
-        public long Handled => System.Threading.Interlocked.Read(ref _handled);
-
         public void Run(Action action)
         {
             lock (this)
             {
-                System.Threading.Interlocked.Increment(ref _handled);
                 action();
             }
         }

@@ -1,11 +1,9 @@
-// Stand-ins for Plugin.Connectivity (connected while the machine has a network interface other
-// than loopback that is up), Plugin.DeviceInfo (the platform is Android), ModernHttpClient's handler and App Center
+// Stand-ins for Plugin.Connectivity (the phone's network, which the phone's stand-in turns on and
+// off), Plugin.DeviceInfo (the platform is Android), ModernHttpClient's handler and App Center
 // Analytics (events are kept in memory and sent nowhere).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
-using System.Net.NetworkInformation;
 using Plugin.Connectivity.Abstractions;
 using Plugin.DeviceInfo.Abstractions;
 
@@ -22,11 +20,14 @@ namespace Plugin.Connectivity
     public static class CrossConnectivity
     {
         public static IConnectivity Current { get; } = new ConnectivityImplementation();
+    }
 
-        class ConnectivityImplementation : IConnectivity
-        {
-            public bool IsConnected => NetworkInterface.GetAllNetworkInterfaces().Any(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
-        }
+    public class ConnectivityImplementation : IConnectivity
+    {
+        /// <summary>
+        /// Whether the phone's network is on; the phone sets it.
+        /// </summary>
+        public bool IsConnected { get; set; } = true;
     }
 }
 

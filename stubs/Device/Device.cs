@@ -1,8 +1,8 @@
 // Stand-in for the phone: plays the host's part for the Android app and no more. It starts the
-// app's launcher activity, lets the app's background work settle, lays the screen out as Android
+// app's launcher activity, waits until the app's work has ended, lays the screen out as Android
 // would when it draws, and shows it as text; it takes touches one a line:
 //   tap ID | type ID TEXT | type LIST N TEXT | row LIST N | pick LIST N ITEM | pick ID ITEM |
-//   date LIST N dd MMM yyyy | menu ID | sheet N | back | drawer | quit
+//   date LIST N dd MMM yyyy | menu ID | sheet N | back | drawer | network on | network off | quit
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Tracing;
@@ -18,6 +18,7 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Binding.Droid.Views;
+using Plugin.Connectivity;
 using Looper = Android.OS.Looper;
 
 namespace Briletia.Device
@@ -28,10 +29,16 @@ namespace Briletia.Device
         readonly Application application;
         readonly Dialogs dialogs = new Dialogs();
 
+        /// <summary>
+        /// The words each touch takes at the least.
+        /// </summary>
+        static readonly Dictionary<string, int> WordsTaken = new Dictionary<string, int> { { "tap", 2 }, { "type", 2 }, { "row", 3 }, { "pick", 3 }, { "date", 6 }, { "menu", 2 }, { "sheet", 2 }, { "network", 2 } };
+
         public Device(string dataDirectory)
         {
-            HttpWatch.Listen();
+            AppWork.Listen();
             UserDialogs.Instance = dialogs;
+            Network.IsConnected = true;
             application = new Application(app, dataDirectory);
         }
 
@@ -41,7 +48,7 @@ namespace Briletia.Device
         public string Start()
         {
             var launcher = app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-            application.StartActivity(launcher);
+            AppWork.Run(() => application.StartActivity(launcher));
             return Screen();
         }
 
@@ -51,7 +58,7 @@ namespace Briletia.Device
         public string Touch(string line)
         {
             string refused = null;
-            Looper.MainLooper.Run(() =>
+            OnMainThread(() =>
             {
                 try
                 {
@@ -65,16 +72,44 @@ namespace Briletia.Device
             return (refused == null ? "" : "? " + refused + "\n") + Screen();
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Runs code of the app's on its main thread, as a caller in the app would, and shows the
+        /// screen after it.
+        /// </summary>
+        public string Run(Action action)
         {
-            WaitIdle();
+            OnMainThread(action);
+            return Screen();
         }
 
+        public void Dispose()
+        {
+            AppWork.WaitEnd();
+        }
+
+        /// <summary>
+        /// Whether the app has closed its last screen.
+        /// </summary>
+        public bool Closed => Activity == null;
+
         Activity Activity => application.TopActivity;
+
+        static ConnectivityImplementation Network => (ConnectivityImplementation)CrossConnectivity.Current;
+
+        /// <summary>
+        /// Runs an action on the app's main thread, as the app's work.
+        /// </summary>
+        static void OnMainThread(Action action)
+        {
+            AppWork.Run(() => Looper.MainLooper.Run(action));
+        }
 
         string Act(string[] words)
         {
             var rest = string.Join(" ", words.Skip(2));
+            int taken;
+            if (WordsTaken.TryGetValue(words[0], out taken) && words.Length < taken)
+                return words[0] + " lacks its words";
             switch (words[0])
             {
                 case "tap":
@@ -118,6 +153,11 @@ namespace Briletia.Device
                     return null;
                 case "drawer":
                     Activity.ContentView.Descendants().OfType<DrawerLayout>().Single().OpenDrawer(GravityCompat.Start);
+                    return null;
+                case "network":
+                    if (words[1] != "on" && words[1] != "off")
+                        return "the network is on or off";
+                    Network.IsConnected = words[1] == "on";
                     return null;
                 default:
                     return "unknown touch " + words[0];
@@ -180,38 +220,20 @@ namespace Briletia.Device
         }
 
         /// <summary>
-        /// Waits until the app has nothing loading, no request in flight, no work queued and no
-        /// change on the main thread for a while.
-        /// </summary>
-        void WaitIdle()
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(30);
-            long handled = -1;
-            var quiet = 0;
-            while (quiet < 6 && DateTime.UtcNow < deadline)
-            {
-                Thread.Sleep(25);
-                var busy = dialogs.Loading || HttpWatch.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0 || Looper.MainLooper.Handled != handled;
-                handled = Looper.MainLooper.Handled;
-                quiet = busy ? 0 : quiet + 1;
-            }
-        }
-
-        /// <summary>
         /// Lays the screen out until it settles, then shows it.
         /// </summary>
-        public string Screen()
+        string Screen()
         {
             for (var pass = 0; pass < 20; pass++)
             {
-                WaitIdle();
+                AppWork.WaitEnd();
                 var changed = false;
-                Looper.MainLooper.Run(() => changed = Activity?.ContentView != null && Activity.ContentView.Layout());
+                OnMainThread(() => changed = Activity?.ContentView != null && Activity.ContentView.Layout());
                 if (!changed)
                     break;
             }
             string screen = null;
-            Looper.MainLooper.Run(() => screen = Print());
+            OnMainThread(() => screen = Print());
             return screen;
         }
 
@@ -232,6 +254,8 @@ namespace Briletia.Device
                 lines.Add("sheet " + sheet.Title + ": 0 " + sheet.Cancel.Text + string.Concat(sheet.Options.Select((o, i) => " | " + (i + 1) + " " + o.Text)));
             if (DatePickerDialog.Showing != null)
                 lines.Add("date picker: " + DatePickerDialog.Showing.Date.ToString("dd MMM yyyy", CultureInfo.InvariantCulture));
+            if (dialogs.Loading)
+                lines.Add("(loading)");
             return string.Join("\n", lines) + "\n";
         }
 
@@ -298,32 +322,144 @@ namespace Briletia.Device
     }
 
     /// <summary>
-    /// Counts the app's HTTP requests in flight, from the runtime's own events.
+    /// The app's work, from the runtime's own events: the app runs in an execution context of its
+    /// own, which flows into all it starts. Its work lasts while a thread runs in that context, a
+    /// task scheduled from it has not run, or a request or connection it opened is still open.
     /// </summary>
-    sealed class HttpWatch : EventListener
+    sealed class AppWork : EventListener
     {
-        static int inFlight;
-        static HttpWatch instance;
+        static readonly AsyncLocal<object> App = new AsyncLocal<object>(OnContextChanged);
+        static readonly ManualResetEventSlim Changed = new ManualResetEventSlim();
+        static readonly HashSet<string> Open = new HashSet<string>();
+        static readonly ExecutionContext Context = NewContext();
+        static int running;
+        static int requests;
+        static AppWork instance;
 
         public static void Listen()
         {
-            instance = instance ?? new HttpWatch();
+            instance = instance ?? new AppWork();
         }
 
-        public static int InFlight => Volatile.Read(ref inFlight);
+        /// <summary>
+        /// Runs an action as the app's work.
+        /// </summary>
+        public static void Run(Action action)
+        {
+            ExecutionContext.Run(Context, _ => action(), null);
+        }
+
+        /// <summary>
+        /// Waits until the app's work has ended and the thread pool has no work queued; the queue
+        /// has no signal of its own, so it is looked at again while it holds work.
+        /// </summary>
+        public static void WaitEnd()
+        {
+            while (true)
+            {
+                Changed.Reset();
+                var queued = ThreadPool.PendingWorkItemCount > 0;
+                if (!queued && Ended)
+                    return;
+                Changed.Wait(queued ? 10 : Timeout.Infinite);
+            }
+        }
+
+        static bool Ended
+        {
+            get
+            {
+                lock (Open)
+                    return Volatile.Read(ref running) == 0 && Volatile.Read(ref requests) == 0 && Open.Count == 0;
+            }
+        }
+
+        static ExecutionContext NewContext()
+        {
+            ExecutionContext context = null;
+            ExecutionContext.Run(ExecutionContext.Capture(), _ =>
+            {
+                App.Value = new object();
+                context = ExecutionContext.Capture();
+            }, null);
+            return context;
+        }
+
+        static void OnContextChanged(AsyncLocalValueChangedArgs<object> change)
+        {
+            if ((change.PreviousValue == null) != (change.CurrentValue == null))
+                Change(ref running, change.CurrentValue != null ? 1 : -1);
+        }
+
+        static void Change(ref int count, int by)
+        {
+            Interlocked.Add(ref count, by);
+            Changed.Set();
+        }
 
         protected override void OnEventSourceCreated(EventSource eventSource)
         {
             if (eventSource.Name == "System.Net.Http")
                 EnableEvents(eventSource, EventLevel.Informational);
+            else if (eventSource.Name == "System.Threading.Tasks.TplEventSource")
+                EnableEvents(eventSource, EventLevel.Informational, TaskKeywords);
         }
+
+        /// <summary>
+        /// The task source's keywords Tasks (0x2) and TaskStops (0x40): tasks scheduled and run.
+        /// </summary>
+        const EventKeywords TaskKeywords = (EventKeywords)0x42;
 
         protected override void OnEventWritten(EventWrittenEventArgs eventData)
         {
-            if (eventData.EventName == "RequestStart")
-                Interlocked.Increment(ref inFlight);
-            else if (eventData.EventName == "RequestStop")
-                Interlocked.Decrement(ref inFlight);
+            switch (eventData.EventName)
+            {
+                case "RequestStart":
+                    Change(ref requests, 1);
+                    break;
+                case "RequestStop":
+                    Change(ref requests, -1);
+                    break;
+                case "TaskScheduled":
+                    Opened(eventData, "task ", "TaskID");
+                    break;
+                case "TaskCompleted":
+                    Closed(eventData, "task ", "TaskID");
+                    break;
+                case "ConnectionEstablished":
+                    Opened(eventData, "connection ", "connectionId");
+                    break;
+                case "ConnectionClosed":
+                    Closed(eventData, "connection ", "connectionId");
+                    break;
+            }
+        }
+
+        static string Key(EventWrittenEventArgs eventData, string kind, string idName)
+        {
+            return kind + eventData.Payload[eventData.PayloadNames.IndexOf(idName)];
+        }
+
+        /// <summary>
+        /// Keeps what the app opens; events come on the thread that writes them, so the app's
+        /// context tells its own.
+        /// </summary>
+        static void Opened(EventWrittenEventArgs eventData, string kind, string idName)
+        {
+            if (App.Value == null)
+                return;
+            lock (Open)
+                Open.Add(Key(eventData, kind, idName));
+            Changed.Set();
+        }
+
+        static void Closed(EventWrittenEventArgs eventData, string kind, string idName)
+        {
+            bool removed;
+            lock (Open)
+                removed = Open.Remove(Key(eventData, kind, idName));
+            if (removed)
+                Changed.Set();
         }
     }
 }

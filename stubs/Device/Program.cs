@@ -5,8 +5,8 @@ namespace Briletia.Device
 {
     /// <summary>
     /// Runs the app on the phone's stand-in: shows the screen, then reads touches from standard
-    /// input, one a line, showing the screen after each. The app's data folder is the first
-    /// argument, by default .briletia-phone in the home folder.
+    /// input, one a line, showing the screen after each, until quit or the app closes. The app's
+    /// data folder is the first argument, by default .briletia-phone in the home folder.
     /// </summary>
     public static class Program
     {
@@ -17,7 +17,7 @@ namespace Briletia.Device
             {
                 Console.Write(device.Start());
                 string line;
-                while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+                while (!device.Closed && (line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
                     if (line.Trim().Length == 0)
                         continue;

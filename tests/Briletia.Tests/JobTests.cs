@@ -195,12 +195,10 @@ namespace Briletia.Tests
                 Constants.Comments_ProposalID = 2;
                 Constants.Comments_ProposalStatusID = 2;
                 var addComment = (AddCommentsViewModel)Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(AddCommentsViewModel), null));
-                addComment.PostCommand.Execute();
-                Assert.Contains("! Please enter Comment", phone.Look());
+                Assert.Contains("! Please enter Comment", phone.Run(() => addComment.PostCommand.Execute()));
 
                 addComment.CommentText = "Checked twice";
-                addComment.PostCommand.Execute();
-                Assert.Contains("! Comment posted successfully", phone.Look());
+                Assert.Contains("! Comment posted successfully", phone.Run(() => addComment.PostCommand.Execute()));
                 Assert.Contains("[1] Checked twice | Asha Rao", phone.Do("tap btn_my_proposals", "row lv_results 0", "tap btn_comments"));
             }
         }

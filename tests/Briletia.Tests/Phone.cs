@@ -39,11 +39,11 @@ namespace Briletia.Tests
         }
 
         /// <summary>
-        /// The screen as it stands, after the app's background work.
+        /// The app's own code run on the phone, as a caller in the app would run it.
         /// </summary>
-        public string Look()
+        public string Run(Action action)
         {
-            return Screen = device.Screen();
+            return Screen = device.Run(action);
         }
 
         public string SignIn(string user = "asha", string password = "asha123")

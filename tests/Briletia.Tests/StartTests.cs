@@ -41,6 +41,19 @@ namespace Briletia.Tests
         }
 
         [Fact]
+        public void Without_a_network_sign_in_alerts_and_stays()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Do("network off");
+                Assert.Contains("! " + Constants.NO_NETWORK, phone.SignIn());
+                Assert.StartsWith("# Sign In", phone.Screen);
+                phone.Do("network on");
+                Assert.StartsWith("# Tension-Proposal Management", phone.SignIn());
+            }
+        }
+
+        [Fact]
         public void Signing_out_asks_first_and_the_next_start_shows_sign_in()
         {
             using (var phone = new Phone())
