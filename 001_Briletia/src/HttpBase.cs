@@ -26,9 +26,10 @@ namespace Briletia
 		static CancellationTokenSource currentToken = new CancellationTokenSource ();
 
         /// <summary>
-        /// Every call returns a string and never null. On a send exception or any non-200 status
-        /// the result is the fixed text "Something wrong happened, please try again.". The callers
-        /// below compare against that exact text, so any change to it must be made everywhere.
+        /// Every call returns a string and never null. On a send exception, any non-200 status or a
+        /// body that is not the XML wrapper the result is the fixed text "Something wrong happened,
+        /// please try again.". The callers below compare against that exact text, so any change to
+        /// it must be made everywhere.
         /// </summary>
         internal static async Task<string> GetHttpResponse (string url, Dictionary<string, string> postParameters, HttpMethod httpMethod = null)
         {
@@ -91,9 +92,14 @@ namespace Briletia
 						{ "API", baseUrl }, {"ResponseBeforeParsing", stringBeforeParse}});
 
 					// The service wraps its payload in an XML document. Only the Text of that
-					// wrapper is returned, and callers parse it as JSON.
-					using (MemoryStream ms = new MemoryStream (Encoding.UTF8.GetBytes (stringBeforeParse))) {
-						result = ((ResposeXML)new XmlSerializer (typeof(ResposeXML)).Deserialize (ms)).Text;
+					// wrapper is returned, and callers parse it as JSON. A body that is not that
+					// wrapper, such as an HTML error page, gives the fixed error text.
+					try {
+						using (MemoryStream ms = new MemoryStream (Encoding.UTF8.GetBytes (stringBeforeParse))) {
+							result = ((ResposeXML)new XmlSerializer (typeof(ResposeXML)).Deserialize (ms)).Text;
+						}
+					} catch (InvalidOperationException) {
+						result = "Something wrong happened, please try again.";
 					}
 				} else {
 					//fatal error happened

@@ -267,8 +267,8 @@ namespace Briletia
             PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
             PostParameters.Add("Search", SearchTextBox.Text ?? "%");
 
-            // Filter setup and the first load run off the constructor; the collection and flags
-            // are filled in the background while the page is already bound.
+            // Filter setup and the first load run off the constructor while the page is already
+            // bound; only the filter rows are added on the main thread.
             Task.Run(async () => {
                 UserDialog.ShowDialog();
 
@@ -283,11 +283,15 @@ namespace Briletia
                 ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
                 ToDateDatePicker.Date = DateTime.Today.Date;
 
-                // Display order of the filter panel follows the order of these Add calls.
-                FilterItemSource.Add(DateRadioGroup);
-                FilterItemSource.Add(FromDateDatePicker);
-                FilterItemSource.Add(ToDateDatePicker);
-                FilterItemSource.Add(SearchTextBox);
+                // Display order of the filter panel follows the order of these Add calls. The
+                // view is bound to the collection, so the rows are added on the main thread.
+                InvokeOnMainThread(() =>
+                {
+                    FilterItemSource.Add(DateRadioGroup);
+                    FilterItemSource.Add(FromDateDatePicker);
+                    FilterItemSource.Add(ToDateDatePicker);
+                    FilterItemSource.Add(SearchTextBox);
+                });
 
                 await GetAllProposalData("GetAllProposalMasterData", PostParameters);
 

@@ -65,10 +65,14 @@ namespace Briletia
                 ToDateDatePicker.Text = DateTime.Now.Date.ToString("dd MMM yyyy");
                 ToDateDatePicker.Date = DateTime.Now.Date;
 
-                FilterItemSource.Add(DateRadioGroup);
-                FilterItemSource.Add(FromDateDatePicker);
-                FilterItemSource.Add(ToDateDatePicker);
-                FilterItemSource.Add(SearchTextBox);
+                // The view is bound to the collection, so the rows are added on the main thread.
+                InvokeOnMainThread(() =>
+                {
+                    FilterItemSource.Add(DateRadioGroup);
+                    FilterItemSource.Add(FromDateDatePicker);
+                    FilterItemSource.Add(ToDateDatePicker);
+                    FilterItemSource.Add(SearchTextBox);
+                });
 
                 // Pickers are not clickable so forcefully set the data from first index if null
                 if (CrossDeviceInfo.Current.Platform == Platform.iOS)

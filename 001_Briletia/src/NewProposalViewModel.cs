@@ -94,7 +94,7 @@ namespace Briletia
                     DefaultCellType = CellTypes.LabelLabel,
                     EditableCellType = CellTypes.DatePicker,
                     MinDate = DateTime.Now.Date.AddYears(-2),
-                    MaxDate = DateTime.ParseExact(date, "dd MMM yyyy", System.Globalization.CultureInfo.CurrentCulture),
+                    MaxDate = DateTime.ParseExact(date, "dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture),
                     IsEditable = true
                 };
 
@@ -195,8 +195,9 @@ namespace Briletia
                     return;
                 }
 
-                // An item value of -1 marks the "no choice" entry.
-                if (ResposibleComboBox.SelectedItem.Value == -1)
+                // No selection, as when the responsible list is empty, or the item value -1 that
+                // marks the "no choice" entry.
+                if (ResposibleComboBox.SelectedItem == null || ResposibleComboBox.SelectedItem.Value == -1)
                 {
                     UserDialog.ShowAlert("please select Resposible");
                     return;

@@ -134,7 +134,7 @@ namespace Briletia
           return;
         }
 
-        // The text is trimmed before its length is measured, but the untrimmed text is sent. For
+        // The text is trimmed before its length is measured, and the trimmed text is sent. For
         // example, 195 letters followed by 10 spaces gives a trimmed length of 195, which passes.
         if (SuggestionText.Trim ().Length > 200) {
           UserDialog.ShowAlert ("Comments cannot exceed 200 characters");
@@ -152,7 +152,7 @@ namespace Briletia
           PostParameters.Add ("TensionId", TensionID.ToString ());
           PostParameters.Add ("ProposalId", ProposalID.ToString ());
           PostParameters.Add ("ProposalStatus", ProposalStatusID.ToString ());
-          PostParameters.Add ("ProposalRemarks", SuggestionText);
+          PostParameters.Add ("ProposalRemarks", SuggestionText.Trim ());
           // The author ID comes from the first row of the stored login response.
           PostParameters.Add ("CreatedBy", Constants.LoginResponseObj.Table [0].GLOBALID);
           UserDialog.ShowDialog (); 
@@ -182,6 +182,8 @@ namespace Briletia
         } catch (Exception ex) {
 
           ex.Message.ToString ();
+          UserDialog.HideDialog ();
+          UserDialog.ShowAlert ("Failed to create Comment.");
         }
 
 
@@ -201,7 +203,7 @@ namespace Briletia
 
           // ModuleId is sent as this fixed value for every suggestion.
           PostParameters.Add ("ModuleId", "263");
-          PostParameters.Add ("Suggestion", SuggestionText);
+          PostParameters.Add ("Suggestion", SuggestionText.Trim ());
           PostParameters.Add ("CreatedBy", Constants.LoginResponseObj.Table [0].GLOBALID);
           UserDialog.ShowDialog (); 
           string result = await HttpBase.GetHttpResponse ("NLLIS_Insert_SuggestionsOrFeedBack", PostParameters);
@@ -226,6 +228,8 @@ namespace Briletia
           UserDialog.HideDialog ();
         } catch (Exception ex) {
           ex.Message.ToString ();
+          UserDialog.HideDialog ();
+          UserDialog.ShowAlert ("Failed to create Suggestion.");
         }
       }
      

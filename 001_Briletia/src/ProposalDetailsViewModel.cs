@@ -574,10 +574,10 @@ namespace Briletia
 
                                     // The tension due date caps the proposal due date, so the
                                     // tension fields must be filled before this line. The date is
-                                    // parsed with CurrentCulture, while the proposal dates below
-                                    // use InvariantCulture. A text that isn't in "dd MMM yyyy"
-                                    // form throws here and ends in the generic alert.
-                                    ProposalDueDateDatePicker.MaxDate = DateTime.ParseExact(TensionDuedateDatePicker.Text, "dd MMM yyyy", CultureInfo.CurrentCulture);
+                                    // parsed with InvariantCulture, like the proposal dates below.
+                                    // A text that isn't in "dd MMM yyyy" form throws here and ends
+                                    // in the generic alert.
+                                    ProposalDueDateDatePicker.MaxDate = DateTime.ParseExact(TensionDuedateDatePicker.Text, "dd MMM yyyy", CultureInfo.InvariantCulture);
 
                                     ActualClosureDateDatePicker.Text = currentTension.TensionActualClosureDate;
                                     StatusTextBox.Text = currentTension.TensionStatus;
@@ -625,12 +625,10 @@ namespace Briletia
                                             // the two spinners share their items but not their
                                             // list.
                                             UOMComboBox_Prop.Items = new List<DropDownTable>(UOMComboBox.Items);
-                                            // Matches by substring, not equality: the first owner
-                                            // whose Value appears anywhere inside ProposalAssignTo
-                                            // is chosen. If ProposalAssignTo holds "00042", the
-                                            // values 42, 4 and 2 would all match, and list order
-                                            // decides which one wins.
-                                            var ProposalAssignTo = ProposalAssignToComboBox.Items.FirstOrDefault(o => currentProposal.ProposalAssignTo.Contains(o.Value.ToString()));
+                                            // ProposalAssignTo holds the GLOBALID, which is the
+                                            // owner's Value with the "000" prefix that
+                                            // GetOwnerValue adds, e.g. "00042" for 42.
+                                            var ProposalAssignTo = ProposalAssignToComboBox.Items.FirstOrDefault(o => currentProposal.ProposalAssignTo == "000" + o.Value);
 
 
                                             if (ProposalAssignTo == null)
@@ -778,6 +776,7 @@ namespace Briletia
                     }
                     catch (Exception)
                     {
+                        UserDialog.ShowAlert("Something wrong happened, please try again.");
                     }
                     // The selection handlers are attached only after loading finishes, whether or
                     // not it succeeded, so setting SelectedItem while loading does not start any

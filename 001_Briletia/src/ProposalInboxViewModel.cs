@@ -74,9 +74,9 @@ namespace Briletia
 				}
 				try
 				{
-					// FinalStatus is set only when Init received a status, so a refresh repeats
-					// the same endpoint the first load used: reports when a status was passed,
-					// master data otherwise.
+					// FinalStatus is set only when Init received a status and cleared by a filter
+					// submit, so a refresh repeats the endpoint the list was last loaded from:
+					// reports when a status was passed, master data otherwise.
 					if (string.IsNullOrEmpty(FinalStatus))
 						await GetAllProposalData("GetAllProposalMasterData", PostParameters);
 					else
@@ -129,6 +129,8 @@ namespace Briletia
 				// A fresh dictionary replaces whatever Init built, so keys used only by the
 				// reports query (GroupName, CircleId, AssignedTo) are not sent here.
 				PostParameters = new Dictionary<string, string>();
+				// These parameters suit the master-data query only, which a refresh then repeats.
+				FinalStatus = null;
 				// "%" is sent where no filter applies; the same value stands for "any" in every
 				// parameter built from the filter controls.
 				PostParameters.Add("TensionName", "%");
@@ -423,16 +425,15 @@ namespace Briletia
 
 							if (string.IsNullOrEmpty(tensionOwner))
 							{
-								// Contains is used, so an owner is chosen when its value is a
-								// substring of the user's global id, and the first such owner
-								// wins.
-								var myrole = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+								// The user's global id is the owner's value with the "000"
+								// prefix that GetOwnerValue adds.
+								var myrole = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
 								if (myrole != null)
 									ResponsibilityComboBox.SelectedItem = myrole;
 							}
 							else if (!string.IsNullOrEmpty(tensionOwner) && tensionOwner != "%")
 							{
-								var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => tensionOwner.Contains(o.Value.ToString()));
+								var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => tensionOwner == "000" + o.Value);
 								if (SelectedTensionOwner != null)
 									ResponsibilityComboBox.SelectedItem = SelectedTensionOwner;
 							}
@@ -486,15 +487,19 @@ namespace Briletia
 							ToDateDatePicker.Date = DateTime.Today.Date;
 						}
 
-						FilterItemSource = new ObservableCollection<ListViewItem>();
-						FilterItemSource.Add(GroupComboBox);
-						FilterItemSource.Add(CircleComboBox);
-						FilterItemSource.Add(ResponsibilityComboBox);
-						FilterItemSource.Add(StatusComboBox);
-						FilterItemSource.Add(DateRadioGroup);
-						FilterItemSource.Add(FromDateDatePicker);
-						FilterItemSource.Add(ToDateDatePicker);
-						FilterItemSource.Add(SearchTextBox);
+						// The view is bound to this collection, so it is built on the main thread.
+						InvokeOnMainThread(() =>
+						{
+							FilterItemSource = new ObservableCollection<ListViewItem>();
+							FilterItemSource.Add(GroupComboBox);
+							FilterItemSource.Add(CircleComboBox);
+							FilterItemSource.Add(ResponsibilityComboBox);
+							FilterItemSource.Add(StatusComboBox);
+							FilterItemSource.Add(DateRadioGroup);
+							FilterItemSource.Add(FromDateDatePicker);
+							FilterItemSource.Add(ToDateDatePicker);
+							FilterItemSource.Add(SearchTextBox);
+						});
 
 						// On iOS each spinner still lacking a selection gets its first item, so no
 						// picker is left without a value.
@@ -581,13 +586,13 @@ namespace Briletia
 
 							if (string.IsNullOrEmpty(tensionOwner))
 							{
-								var myrole = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+								var myrole = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
 								if (myrole != null)
 									ResponsibilityComboBox.SelectedItem = myrole;
 							}
 							else if (!string.IsNullOrEmpty(tensionOwner) && tensionOwner != "%")
 							{
-								var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => tensionOwner.Contains(o.Value.ToString()));
+								var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => tensionOwner == "000" + o.Value);
 								if (SelectedTensionOwner != null)
 									ResponsibilityComboBox.SelectedItem = SelectedTensionOwner;
 							}
@@ -637,15 +642,19 @@ namespace Briletia
 							ToDateDatePicker.Date = DateTime.Today.Date;
 						}
 
-						FilterItemSource = new ObservableCollection<ListViewItem>();
-						FilterItemSource.Add(GroupComboBox);
-						FilterItemSource.Add(CircleComboBox);
-						FilterItemSource.Add(ResponsibilityComboBox);
-						FilterItemSource.Add(StatusComboBox);
-						FilterItemSource.Add(DateRadioGroup);
-						FilterItemSource.Add(FromDateDatePicker);
-						FilterItemSource.Add(ToDateDatePicker);
-						FilterItemSource.Add(SearchTextBox);
+						// The view is bound to this collection, so it is built on the main thread.
+						InvokeOnMainThread(() =>
+						{
+							FilterItemSource = new ObservableCollection<ListViewItem>();
+							FilterItemSource.Add(GroupComboBox);
+							FilterItemSource.Add(CircleComboBox);
+							FilterItemSource.Add(ResponsibilityComboBox);
+							FilterItemSource.Add(StatusComboBox);
+							FilterItemSource.Add(DateRadioGroup);
+							FilterItemSource.Add(FromDateDatePicker);
+							FilterItemSource.Add(ToDateDatePicker);
+							FilterItemSource.Add(SearchTextBox);
+						});
 
 						if (Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform == Plugin.DeviceInfo.Abstractions.Platform.iOS)
 						{
@@ -737,12 +746,11 @@ namespace Briletia
 				if (GroupComboBox.SelectedItem != null)
 					groupId = GroupComboBox.SelectedItem.Value != -1 ? GroupComboBox.SelectedItem.Value.ToString() : "%";
 				ResponsibilityComboBox.Items = await HttpBase.GetOwners("100", "%", (item.Text == "-1" ? "%" : item.Text), groupId);
-				// Non-short-circuit & evaluates Count even when Items is null.
-				if (ResponsibilityComboBox.Items != null & ResponsibilityComboBox.Items.Count > 0)
+				if (ResponsibilityComboBox.Items != null && ResponsibilityComboBox.Items.Count > 0)
 				{
 					// After the owner list is reloaded, the logged-in user is reselected if
 					// present, otherwise the first owner.
-					var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+					var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
 					if (SelectedTensionOwner != null)
 						ResponsibilityComboBox.SelectedItem = SelectedTensionOwner;
 					else
@@ -777,15 +785,15 @@ namespace Briletia
 				// A group change reloads both circles and owners for that group and resets the
 				// circle to the first entry.
 				CircleComboBox.Items = await HttpBase.GetCircles("100", "%", "%", (item.Text == "-1" ? "%" : item.Text));
-				if (CircleComboBox.Items != null & CircleComboBox.Items.Count > 0)
+				if (CircleComboBox.Items != null && CircleComboBox.Items.Count > 0)
 				{
 					CircleComboBox.SelectedItem = CircleComboBox.Items[0];
 				}
 
 				ResponsibilityComboBox.Items = await HttpBase.GetOwners("100", "%", "%", (item.Text == "-1" ? "%" : item.Text));
-				if (ResponsibilityComboBox.Items != null & ResponsibilityComboBox.Items.Count > 0)
+				if (ResponsibilityComboBox.Items != null && ResponsibilityComboBox.Items.Count > 0)
 				{
-					var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+					var SelectedTensionOwner = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
 					if (SelectedTensionOwner != null)
 						ResponsibilityComboBox.SelectedItem = SelectedTensionOwner;
 					else

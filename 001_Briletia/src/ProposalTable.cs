@@ -184,26 +184,26 @@ namespace Briletia
             set
             {
                 _ProposalStatus = value;
-                // A null value throws here. A status outside these four leaves ImageUrl and
-                // StatusColor at their previous values.
-                if (value.Equals("Not Due"))
+                // A null status, or one outside these four, leaves ImageUrl and StatusColor at
+                // their previous values.
+                if (value == "Not Due")
                 {
                     ImageUrl = "not_due";
                     // Only "Done" carries a leading '#'; the other three colours are written
                     // without it.
                     StatusColor = "bd3627";
                 }
-                else if (value.Equals("Due"))
+                else if (value == "Due")
                 {
                     ImageUrl = "due";
                     StatusColor = "bd3627";
                 }
-                else if (value.Equals("Done"))
+                else if (value == "Done")
                 {
                     ImageUrl = "done";
                     StatusColor = "#69923e";
                 }
-                else if (value.Equals("Dropped"))
+                else if (value == "Dropped")
                 {
                     ImageUrl = "dropped";
                     StatusColor = "bd3627";

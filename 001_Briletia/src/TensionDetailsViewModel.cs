@@ -455,16 +455,19 @@ namespace Briletia
                         // and ends in the generic alert.
                         var currentTension = tensiondetailsresult.Table[0];
 
-                        // The owner is matched when the stored owner text contains the item's
-                        // Value. If nothing matches, the list is replaced by one entry carrying
-                        // the stored text, so the saved owner still shows.
-                        var tensionowner = TensionOwnerComboBox.Items.FirstOrDefault(o => currentTension.TensionOwner.Contains(o.Value.ToString()));
+                        // The owner is matched when the stored owner text is the item's Value
+                        // with the "000" prefix. If nothing matches, the list is replaced by one
+                        // selected entry carrying the stored owner, so it still shows and an
+                        // update keeps it.
+                        var tensionowner = TensionOwnerComboBox.Items.FirstOrDefault(o => currentTension.TensionOwner == "000" + o.Value);
 
                         if (tensionowner == null)
                         {
                             TensionOwnerComboBox.Items.Clear();
 
-                            TensionOwnerComboBox.Items.Add(new DropDownTable { Text = currentTension.TensionOwner });
+                            TensionOwnerComboBox.Items.Add(new DropDownTable { Text = currentTension.TensionOwner, Value = int.Parse(currentTension.TensionOwner) });
+
+                            TensionOwnerComboBox.SelectedItem = TensionOwnerComboBox.Items[0];
 
                             TensionOwnerComboBox.SubTitle = currentTension.TensionOwner;
                         }
@@ -577,8 +580,10 @@ namespace Briletia
                                             }
                                             else
                                             {
-                                                item.IsEditable = true;
-                                                UpdateBtnVisibility = true;
+                                                // As on the first load, the other fields stay
+                                                // editable only while the tension has no proposals.
+                                                item.IsEditable = TensionDetailsSPItemSource.Count == 0;
+                                                UpdateBtnVisibility = item.IsEditable;
                                             }
 
                                             CreateBtnVisibility = true;
@@ -866,13 +871,15 @@ namespace Briletia
 
                                 GroupComboBox.SelectedItem = GroupComboBox.Items.FirstOrDefault(o => o.Value == currentTension.Group);
 
-                                var tensionowner = TensionOwnerComboBox.Items.FirstOrDefault(o => currentTension.TensionOwner.Contains(o.Value.ToString()));
+                                var tensionowner = TensionOwnerComboBox.Items.FirstOrDefault(o => currentTension.TensionOwner == "000" + o.Value);
 
                                 if (tensionowner == null)
                                 {
                                     TensionOwnerComboBox.Items.Clear();
 
-                                    TensionOwnerComboBox.Items.Add(new DropDownTable { Text = currentTension.TensionOwner });
+                                    TensionOwnerComboBox.Items.Add(new DropDownTable { Text = currentTension.TensionOwner, Value = int.Parse(currentTension.TensionOwner) });
+
+                                    TensionOwnerComboBox.SelectedItem = TensionOwnerComboBox.Items[0];
 
                                     TensionOwnerComboBox.SubTitle = currentTension.TensionOwner;
                                 }
@@ -960,8 +967,8 @@ namespace Briletia
 
                                     // The status is judged by its list Value here, while
                                     // ReloadData judges it by text. A status missing from the list
-                                    // leaves SelectedItem null, which throws here.
-                                    if (StatusTextBox.SelectedItem.Value == 3 || StatusTextBox.SelectedItem.Value == 4)
+                                    // leaves SelectedItem null and counts as open, as it does there.
+                                    if (StatusTextBox.SelectedItem?.Value == 3 || StatusTextBox.SelectedItem?.Value == 4)
                                     {
                                         ownerEditableFlag = false;
                                         CallBackEditEnableFlag = false;

@@ -330,9 +330,9 @@ namespace Briletia
                     TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", "%", "%");
                     if (!string.IsNullOrEmpty(tensionOwner) && tensionOwner != "%")
                     {
-                        // This matches by substring, like the signed-in user match, so an incoming
-                        // owner id that carries a prefix still finds its entry.
-                        var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => tensionOwner.Contains(o.Value.ToString()));
+                        // The incoming owner id carries the "000" prefix, like the signed-in
+                        // user's GLOBALID.
+                        var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => tensionOwner == "000" + o.Value);
                         if (defaultOwnerSelectedItem != null)
                             TensionOwnerComboBox.SelectedItem = defaultOwnerSelectedItem;
                     }
@@ -380,17 +380,21 @@ namespace Briletia
                         ToDateDatePicker.Date = DateTime.Today.Date;
                     }
 
-                    FilterItemSource = new ObservableCollection<ListViewItem>();
-                    FilterItemSource.Add(GroupComboBox);
-                    FilterItemSource.Add(CircleComboBox);
-                    FilterItemSource.Add(TensionOwnerComboBox);
-                    FilterItemSource.Add(StatusComboBox);
-                    FilterItemSource.Add(CustomerComboBox);
-                    FilterItemSource.Add(ProductComboBox);
-                    FilterItemSource.Add(DateRadioGroup);
-                    FilterItemSource.Add(FromDateDatePicker);
-                    FilterItemSource.Add(ToDateDatePicker);
-                    FilterItemSource.Add(SearchTextBox);
+                    // The view is bound to this collection, so it is built on the main thread.
+                    InvokeOnMainThread(() =>
+                    {
+                        FilterItemSource = new ObservableCollection<ListViewItem>();
+                        FilterItemSource.Add(GroupComboBox);
+                        FilterItemSource.Add(CircleComboBox);
+                        FilterItemSource.Add(TensionOwnerComboBox);
+                        FilterItemSource.Add(StatusComboBox);
+                        FilterItemSource.Add(CustomerComboBox);
+                        FilterItemSource.Add(ProductComboBox);
+                        FilterItemSource.Add(DateRadioGroup);
+                        FilterItemSource.Add(FromDateDatePicker);
+                        FilterItemSource.Add(ToDateDatePicker);
+                        FilterItemSource.Add(SearchTextBox);
+                    });
 
                     // On iOS every spinner that still has no selection gets its first item. This
                     // way each spinner shows a value and its Text can be read at submit.
@@ -465,16 +469,15 @@ namespace Briletia
                     // the picker on its default selection.
                     if (string.IsNullOrEmpty(tensionOwner))
                     {
-                        // The owner list is searched for a value that occurs inside the signed-in
-                        // user's GLOBALID, not one equal to it. This matches the "000" prefix that
-                        // GetOwnerValue adds when submitting.
-                        var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                        // The signed-in user's GLOBALID is the owner's value with the "000"
+                        // prefix that GetOwnerValue adds when submitting.
+                        var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                         if (defaultOwnerSelectedItem != null)
                             TensionOwnerComboBox.SelectedItem = defaultOwnerSelectedItem;
                     }
                     else if (!string.IsNullOrEmpty(tensionOwner) && tensionOwner != "%")
                     {
-                        var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => tensionOwner.Contains(o.Value.ToString()));
+                        var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => tensionOwner == "000" + o.Value);
                         if (defaultOwnerSelectedItem != null)
                             TensionOwnerComboBox.SelectedItem = defaultOwnerSelectedItem;
                     }
@@ -511,18 +514,21 @@ namespace Briletia
                         ToDateDatePicker.Date = DateTime.Today.Date;
                     }
 
-                    FilterItemSource = new ObservableCollection<ListViewItem>();
-
-                    FilterItemSource.Add(GroupComboBox);
-                    FilterItemSource.Add(CircleComboBox);
-                    FilterItemSource.Add(TensionOwnerComboBox);
-                    FilterItemSource.Add(StatusComboBox);
-                    FilterItemSource.Add(CustomerComboBox);
-                    FilterItemSource.Add(ProductComboBox);
-                    FilterItemSource.Add(DateRadioGroup);
-                    FilterItemSource.Add(FromDateDatePicker);
-                    FilterItemSource.Add(ToDateDatePicker);
-                    FilterItemSource.Add(SearchTextBox);
+                    // The view is bound to this collection, so it is built on the main thread.
+                    InvokeOnMainThread(() =>
+                    {
+                        FilterItemSource = new ObservableCollection<ListViewItem>();
+                        FilterItemSource.Add(GroupComboBox);
+                        FilterItemSource.Add(CircleComboBox);
+                        FilterItemSource.Add(TensionOwnerComboBox);
+                        FilterItemSource.Add(StatusComboBox);
+                        FilterItemSource.Add(CustomerComboBox);
+                        FilterItemSource.Add(ProductComboBox);
+                        FilterItemSource.Add(DateRadioGroup);
+                        FilterItemSource.Add(FromDateDatePicker);
+                        FilterItemSource.Add(ToDateDatePicker);
+                        FilterItemSource.Add(SearchTextBox);
+                    });
 
                     if (CrossDeviceInfo.Current.Platform == Platform.iOS)
                     {
@@ -634,9 +640,9 @@ namespace Briletia
                 TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", item.Text == "-1" ? "%" : item.Text, _groupid);
                 // The signed-in user is preferred as owner when that user belongs to the new list.
                 // Otherwise the first owner is chosen.
-                if ((TensionOwnerComboBox.Items != null & TensionOwnerComboBox.Items.Count > 0))
+                if ((TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count > 0))
                 {
-                    var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                    var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                     if (defaultOwnerSelectedItem != null)
                         TensionOwnerComboBox.SelectedItem = defaultOwnerSelectedItem;
                     else
@@ -676,15 +682,15 @@ namespace Briletia
                 // Changing the group reloads the circles within that group, and "-1" widens the
                 // lookup to every group.
                 CircleComboBox.Items = await HttpBase.GetCircles("100", "%", "%", item.Text == "-1" ? "%" : item.Text);
-                if ((CircleComboBox.Items != null & CircleComboBox.Items.Count > 0))
+                if ((CircleComboBox.Items != null && CircleComboBox.Items.Count > 0))
                 {
                     CircleComboBox.SelectedItem = CircleComboBox.Items[0];
                 }
 
                 TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", "%", item.Text == "-1" ? "%" : item.Text);
-                if ((TensionOwnerComboBox.Items != null & TensionOwnerComboBox.Items.Count > 0))
+                if ((TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count > 0))
                 {
-                    var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                    var defaultOwnerSelectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                     if (defaultOwnerSelectedItem != null)
                         TensionOwnerComboBox.SelectedItem = defaultOwnerSelectedItem;
                     else

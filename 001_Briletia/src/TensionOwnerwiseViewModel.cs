@@ -224,9 +224,9 @@ namespace Briletia
                     PostParameters["CircleId"] = circles;
                 }
                 TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID,Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%", true);
-                // Preselects the owner whose value appears inside the signed-in user's global ID;
-                // this is a substring match, so the first such owner wins.
-                var selectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                // Preselects the owner whose value, with the "000" prefix, is the signed-in
+                // user's global ID.
+                var selectedItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                 if (selectedItem != null)
                 {
                     TensionOwnerComboBox.SelectedItem = selectedItem;
@@ -245,13 +245,17 @@ namespace Briletia
                 ToDateDatePicker.Date = DateTime.Today.Date;
 
                 // Only these six cells make up the filter form; the status and owner spinners are
-                // loaded but not added.
-                FilterItemSource.Add(FunctionalHeadComboBox);
-                FilterItemSource.Add(GroupComboBox);
-                FilterItemSource.Add(CircleComboBox);
-                FilterItemSource.Add(DateRadioGroup);
-                FilterItemSource.Add(FromDateDatePicker);
-                FilterItemSource.Add(ToDateDatePicker);
+                // loaded but not added. The view is bound to the collection, so the rows are added
+                // on the main thread.
+                InvokeOnMainThread(() =>
+                {
+                    FilterItemSource.Add(FunctionalHeadComboBox);
+                    FilterItemSource.Add(GroupComboBox);
+                    FilterItemSource.Add(CircleComboBox);
+                    FilterItemSource.Add(DateRadioGroup);
+                    FilterItemSource.Add(FromDateDatePicker);
+                    FilterItemSource.Add(ToDateDatePicker);
+                });
 
                 // On iOS, spinners with no selection get their first item, so code reading
                 // SelectedItem.Value later finds a value.
@@ -267,7 +271,7 @@ namespace Briletia
                 }
                 await GetTensionOwnerwiseData(PostParameters);
                 UserDialog.HideDialog();
-                // Raised after the background adds, since the form is filled off the UI thread.
+                // Raised after the form is filled, since its cells are set off the UI thread.
                 RaisePropertyChanged(() => FilterItemSource);
             });
         }

@@ -38,11 +38,11 @@ namespace Briletia
         ListViewItem TensionOwnerComboBox;
 
         /// <summary>
-        /// One flag shared by all three selection handlers. The first selection event from any of
-        /// them is swallowed and clears the flag. This keeps the spinners' initial selection during
-        /// setup from firing service reloads.
+        /// One flag for each of the three selection handlers (secretary, group, circle). The first
+        /// selection event of each is swallowed and clears its flag. This keeps the spinners'
+        /// initial selection during setup from firing service reloads.
         /// </summary>
-        bool firstTimeLoad;
+        bool firstTimeLoad, firstTimeLoadGroup, firstTimeLoadCircle;
         MvxSubscriptionToken _token;
         ObservableCollection<SecretaryCircleTable> _ListItemSource;
 
@@ -170,6 +170,8 @@ namespace Briletia
         public TensionSecretaryCircleViewModel()
         {
             firstTimeLoad = true;
+            firstTimeLoadGroup = true;
+            firstTimeLoadCircle = true;
 
             ViewTitle = IsProposalStatistics ? "Proposal Secretary-Circle" : "Tension Secretary-Circle";
             IsProposalStatistics = false;
@@ -329,9 +331,9 @@ namespace Briletia
                     itemslist = await HttpBase.GetOwners(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%", true);
                     TensionOwnerComboBox.Items = itemslist;
 
-                    // Preselects the owner whose value appears inside the user's GLOBALID. This is
-                    // a substring test, not an equality test, so the first partial match wins.
-                    var owner = this.TensionOwnerComboBox.Items.FirstOrDefault(o => { return Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()); });
+                    // Preselects the owner whose value, with the "000" prefix, is the user's
+                    // GLOBALID.
+                    var owner = this.TensionOwnerComboBox.Items.FirstOrDefault(o => { return Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value; });
                     if (owner != null)
                     {
                         TensionOwnerComboBox.SelectedItem = owner;
@@ -348,13 +350,17 @@ namespace Briletia
                     ToDateDatePicker.Date = DateTime.Today.Date;
 
                     // This order is the order the filter rows are shown in. TensionOwnerComboBox
-                    // and StatusComboBox are loaded but never added.
-                    FilterItemSource.Add(SecretaryComboBox);
-                    FilterItemSource.Add(GroupComboBox);
-                    FilterItemSource.Add(CircleComboBox);
-                    FilterItemSource.Add(DateRadioGroup);
-                    FilterItemSource.Add(FromDateDatePicker);
-                    FilterItemSource.Add(ToDateDatePicker);
+                    // and StatusComboBox are loaded but never added. The view is bound to the
+                    // collection, so the rows are added on the main thread.
+                    InvokeOnMainThread(() =>
+                    {
+                        FilterItemSource.Add(SecretaryComboBox);
+                        FilterItemSource.Add(GroupComboBox);
+                        FilterItemSource.Add(CircleComboBox);
+                        FilterItemSource.Add(DateRadioGroup);
+                        FilterItemSource.Add(FromDateDatePicker);
+                        FilterItemSource.Add(ToDateDatePicker);
+                    });
 
                     // On iOS, spinners without a selection are given their first item, so that
                     // SelectedItem is non-null for the later filter logic.
@@ -370,19 +376,19 @@ namespace Briletia
                     }
 
                     // The data request goes out last, after all filters are ready. Any exception
-                    // is swallowed, but the dialog is still hidden.
+                    // shows the error alert, and the dialog is still hidden.
                     await GetTensionSecretaryCircleData(PostParameters);
                 }
                 catch
                 {
-
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
                 finally
                 {
                     UserDialog.HideDialog();
 
-                    // Items were added to the existing collection on a background task, so the
-                    // binding is told to refresh as a whole.
+                    // The filter cells were filled on a background task, so the binding is told
+                    // to refresh as a whole.
                     RaisePropertyChanged(() => FilterItemSource);
                 }
             });
@@ -411,6 +417,9 @@ namespace Briletia
         {
             PostParameters = new Dictionary<string, string>();
             PostParameters.Add("CircleId", GetCircleValue());
+            // As in Init, proposal mode stays limited to the signed-in user.
+            if (IsProposalStatistics)
+                PostParameters.Add("AssignedTo", Constants.LoginResponseObj.Table[0].GLOBALID);
             PostParameters.Add("DateType", DateRadioGroup.SelectedItem.Value.ToString());
             PostParameters.Add("FromDate", FromDateDatePicker.Text);
             PostParameters.Add("ToDate", ToDateDatePicker.Text);
@@ -507,7 +516,7 @@ namespace Briletia
         /// </summary>
         async Task ListSelectionChanged(ListViewItem item)
         {
-            if (!firstTimeLoad)
+            if (!firstTimeLoadCircle)
             {
                 UserDialog.ShowDialog(null);
 
@@ -524,7 +533,7 @@ namespace Briletia
             }
             else
             {
-                firstTimeLoad = false;
+                firstTimeLoadCircle = false;
             }
         }
 
@@ -643,7 +652,7 @@ namespace Briletia
         /// </summary>
         async Task GroupListSelectionChanged(ListViewItem item)
         {
-            if (!firstTimeLoad)
+            if (!firstTimeLoadGroup)
             {
                 UserDialog.ShowDialog(null);
 
@@ -663,7 +672,7 @@ namespace Briletia
             }
             else
             {
-                firstTimeLoad = false;
+                firstTimeLoadGroup = false;
             }
         }
 

@@ -170,9 +170,9 @@ namespace Briletia
                 #endregion
                 #region CircleTeamOwner
                 TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%");
-                // Picks the first owner whose value, as text, appears inside the logged-in user's
+                // Picks the owner whose value, with the "000" prefix, is the logged-in user's
                 // GLOBALID. If there is no match, no owner is preselected.
-                var selItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                var selItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                 if (selItem != null)
                     TensionOwnerComboBox.SelectedItem = selItem;
                 #endregion
@@ -193,12 +193,16 @@ namespace Briletia
                 ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
                 ToDateDatePicker.Date = DateTime.Today.Date;
                 #endregion
-                FilterItemSource.Add(GroupComboBox);
-                FilterItemSource.Add(CircleComboBox);
-                FilterItemSource.Add(TensionOwnerComboBox);
-                FilterItemSource.Add(DateRadioGroup);
-                FilterItemSource.Add(FromDateDatePicker);
-                FilterItemSource.Add(ToDateDatePicker);
+                // The view is bound to the collection, so the rows are added on the main thread.
+                InvokeOnMainThread(() =>
+                {
+                    FilterItemSource.Add(GroupComboBox);
+                    FilterItemSource.Add(CircleComboBox);
+                    FilterItemSource.Add(TensionOwnerComboBox);
+                    FilterItemSource.Add(DateRadioGroup);
+                    FilterItemSource.Add(FromDateDatePicker);
+                    FilterItemSource.Add(ToDateDatePicker);
+                });
 				// On iOS, each spinner with items but no selection is given its first item.
 				// Without this, the filter would start with an empty choice on that platform.
 				if(CrossDeviceInfo.Current.Platform == Platform.iOS)
@@ -427,11 +431,11 @@ namespace Briletia
 
             // item.Text is sent as is, except that "-1" is turned into "%".
             TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", (item.Text == "-1" ? "%" : item.Text), stitch_id);
-            if(TensionOwnerComboBox.Items != null & TensionOwnerComboBox.Items.Count >0)
+            if(TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count >0)
             {
                 // The current user is preferred. If absent, the first owner is taken, so the owner
                 // filter always has a selection after reload.
-                var mySelfItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                var mySelfItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                 if(mySelfItem!=null)
                     TensionOwnerComboBox.SelectedItem = mySelfItem;
                 else
@@ -568,14 +572,14 @@ namespace Briletia
             UserDialog.ShowDialog(null);
             #region Circle
             CircleComboBox.Items = await HttpBase.GetCircles("100", "%", "%", item.Text == "-1" ? "%" : item.Text);
-            if (CircleComboBox.Items != null & CircleComboBox.Items.Count > 0)
+            if (CircleComboBox.Items != null && CircleComboBox.Items.Count > 0)
             {
                 CircleComboBox.SelectedItem = CircleComboBox.Items[0];
             }
             TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", "%", item.Text == "-1" ? "%" : item.Text);
-            if (TensionOwnerComboBox.Items != null & TensionOwnerComboBox.Items.Count > 0)
+            if (TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count > 0)
             {
-                var mySelfItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID.Contains(o.Value.ToString()));
+                var mySelfItem = TensionOwnerComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
                 if (mySelfItem != null)
                     TensionOwnerComboBox.SelectedItem = mySelfItem;
                 else

@@ -77,26 +77,25 @@ namespace Briletia
             set
             {
                 _Status = value;
-                // A null value throws here; an unknown status leaves ImageUrl and StatusColor
-                // unchanged.
-                if (value.Equals("Not Due"))
+                // A null or unknown status leaves ImageUrl and StatusColor unchanged.
+                if (value == "Not Due")
                 {
                     ImageUrl = "not_due";
                     // "Not Due", "Due" and "Dropped" share this colour without '#'; "Done" uses a
                     // '#' form.
                     StatusColor = "bd3627";
                 }
-                else if (value.Equals("Due"))
+                else if (value == "Due")
                 {
                     ImageUrl = "due";
                     StatusColor = "bd3627";
                 }
-                else if (value.Equals("Done"))
+                else if (value == "Done")
                 {
                     ImageUrl = "done";
                     StatusColor = "#69923e";
                 }
-                else if (value.Equals("Dropped"))
+                else if (value == "Dropped")
                 {
                     ImageUrl = "dropped";
                     StatusColor = "bd3627";

@@ -47,8 +47,8 @@ namespace Briletia.Droid
             currentVM = ViewModel as SideMenuViewModel;
             var vm = ViewModel as SideMenuViewModel;
             var msgs = ignore.FindViewById<MvvmCross.Binding.Droid.Views.MvxListView>(Resource.Id.menuListView);
-            // The adapter receives the very list object held in HomeScreenMenuItems, and
-            // MenuAdapter reads rows from it by position.
+            // The adapter receives the very list object held in HomeScreenMenuItems, while
+            // MenuAdapter reads rows by position from its bound items.
             adapter = new MenuAdapter(Activity, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext, vm.HomeScreenMenuItems);
             msgs.Adapter = adapter;
             ImageView imageView = ignore.FindViewById<ImageView>(Resource.Id.iv_profile_image);
@@ -59,6 +59,14 @@ namespace Briletia.Droid
             // the PropertyChanged handler below.
             vm.PropertyChanged += PropertyChanged;
             return ignore;
+        }
+
+        public override void OnDestroyView()
+        {
+            // The handler is removed with the view it redraws; OnCreateView adds it again for the
+            // next view.
+            currentVM.PropertyChanged -= PropertyChanged;
+            base.OnDestroyView();
         }
 
         private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -76,8 +84,8 @@ namespace Briletia.Droid
     }
 
     /// <summary>
-    /// Menu list adapter that keeps its own reference to the item list so GetView can inspect each
-    /// row's MenuViewItem.
+    /// Menu list adapter whose GetView inspects each row's MenuViewItem; it also keeps the list it
+    /// was made with.
     /// </summary>
     public class MenuAdapter : MvvmCross.Binding.Droid.Views.MvxAdapter
     {
@@ -92,10 +100,10 @@ namespace Briletia.Droid
             var itemview = base.GetView(position, convertView, parent);
 
             var drop = itemview.FindViewById<TextView>(Resource.Id.tv_tension_name);
-            // The row is looked up in _itemsSource at the base adapter's position, so that list
-            // must match the adapter's items in order and length; an entry that is not a
-            // MenuViewItem leaves item null, and the next line then throws.
-            var customerObject = _itemsSource[position];
+            // The row is looked up among the base adapter's own items, which follow the bound
+            // HomeScreenMenuItems; an entry that is not a MenuViewItem leaves item null, and the
+            // next line then throws.
+            var customerObject = GetRawItem(position);
 
             var item = customerObject as MenuViewItem;
             if (item.ShowAsHighlated)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Briletia.Code.ViewModels;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
@@ -135,6 +136,8 @@ namespace Briletia.Tests
                 Assert.StartsWith("# Tension Details", screen);
                 Assert.Contains("! Smart Proposal created Successfully", screen);
                 Assert.Contains("[0] (none) | PROP-0004 | Recount the bins | TEN-0003 | Stores | Li Wen | 10 Jan 2027 | Not Due", phone.Do("row tabLayout 1"));
+                // With a proposal open, the tension itself no longer changes.
+                Assert.DoesNotContain("btn_update", phone.Do("row tabLayout 0"));
             }
         }
 
@@ -150,6 +153,18 @@ namespace Briletia.Tests
                 var screen = phone.Do("back", "tap btn_proposal_inbox", "menu action_home_filter", "pick lv_tension_inbox 2 John Dsouza", "pick lv_tension_inbox 3 Done", "tap btn_filter_submit");
                 Assert.Contains("[0] (done) | PROP-0003 | Add a second supplier", screen);
                 Assert.Contains("[0] Proposal No | [PROP-0003] (off)", phone.Do("row lv_results 0"));
+
+                // On a phone set to French the service's English dates still read.
+                var culture = CultureInfo.DefaultThreadCurrentCulture;
+                try
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fr-FR");
+                    Assert.Contains("[0] Proposal No | [PROP-0003] (off)", phone.Do("back", "row lv_results 0"));
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = culture;
+                }
             }
         }
 
@@ -182,7 +197,20 @@ namespace Briletia.Tests
                 Assert.Contains("! Comment posted successfully", screen);
                 Assert.Contains("[1] Fitted today | Asha Rao", screen);
             }
+
+            using (var phone = new Phone(replies: TestService.Replies("Nll_InsertProposalRemarks", NotJson)))
+            {
+                phone.SignIn();
+                var screen = phone.Do("tap btn_my_proposals", "row lv_results 0", "tap btn_comments", "tap btn_add_comment", "type edt_suggestion Fitted today", "tap btn_post");
+                Assert.Contains("! Failed to create Comment.", screen);
+                Assert.DoesNotContain("(loading)", screen);
+            }
         }
+
+        /// <summary>
+        /// A reply in the service's wrapper whose text is not the JSON the app reads.
+        /// </summary>
+        const string NotJson = "<string xmlns=\"https://webservice.example/\">Not saved</string>";
 
         [Fact]
         public void Add_comment_posts_for_the_ids_in_constants()
@@ -200,6 +228,16 @@ namespace Briletia.Tests
                 addComment.CommentText = "Checked twice";
                 Assert.Contains("! Comment posted successfully", phone.Run(() => addComment.PostCommand.Execute()));
                 Assert.Contains("[1] Checked twice | Asha Rao", phone.Do("tap btn_my_proposals", "row lv_results 0", "tap btn_comments"));
+            }
+
+            using (var phone = new Phone(replies: TestService.Replies("Nll_InsertProposalRemarks", NotJson)))
+            {
+                phone.SignIn();
+                var addComment = (AddCommentsViewModel)Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest(typeof(AddCommentsViewModel), null));
+                addComment.CommentText = "Checked twice";
+                var screen = phone.Run(() => addComment.PostCommand.Execute());
+                Assert.Contains("! Failed to create Comment.", screen);
+                Assert.DoesNotContain("(loading)", screen);
             }
         }
 
@@ -249,6 +287,10 @@ namespace Briletia.Tests
                 Assert.Contains("[0] (res:home) | Home", screen);
                 Assert.EndsWith("/files/)", phone.Line("iv_user_image"));
             }
+
+            // A row the service sends without a status still reads, with no icon.
+            Assert.Null(Newtonsoft.Json.JsonConvert.DeserializeObject<ProposalListResponse>("{\"Table\":[{\"ProposalNo\":\"PROP-0009\",\"ProposalStatus\":null}]}").Table[0].ImageUrl);
+            Assert.Null(Newtonsoft.Json.JsonConvert.DeserializeObject<TensionListResponse>("{\"Table\":[{\"TenNo\":\"TEN-0009\",\"Status\":null}]}").Table[0].ImageUrl);
         }
 
         [Fact]
@@ -266,6 +308,14 @@ namespace Briletia.Tests
                 Assert.StartsWith("# Suggestions Zone", screen);
                 Assert.Contains("! Suggestion posted successfully", screen);
                 Assert.Contains("[0] More parking | Asha Rao", screen);
+            }
+
+            using (var phone = new Phone(replies: TestService.Replies("NLLIS_Insert_SuggestionsOrFeedBack", NotJson)))
+            {
+                phone.SignIn();
+                var screen = phone.Do("tap btn_suggestions", "tap btn_create", "type edt_suggestion More parking", "tap btn_post");
+                Assert.Contains("! Failed to create Suggestion.", screen);
+                Assert.DoesNotContain("(loading)", screen);
             }
         }
     }

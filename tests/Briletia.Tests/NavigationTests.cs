@@ -78,6 +78,9 @@ namespace Briletia.Tests
 
                 Assert.StartsWith("# Proposal Secretary-Circle", phone.Do("back", "back", "tap btn_proposal_sec_circle"));
                 Assert.Contains("[0] Assembly Line | Ravi Kumar | 1 |", phone.Screen);
+                // The filter keeps to the proposals of the user.
+                Assert.Contains("[0] Assembly Line | Ravi Kumar | 1 |", phone.Do("menu menuFilter_filter", "tap btn_filter_submit"));
+                Assert.DoesNotContain("[1]", phone.Screen);
                 Assert.Contains("[0] (due) | PROP-0002", phone.Do("row lv_results 0"));
 
                 Assert.StartsWith("# Proposal Resp Person", phone.Do("back", "back", "tap btn_proposal_resp_person"));

@@ -10,12 +10,13 @@ namespace Briletia.Tests
     /// </summary>
     public sealed class Phone : IDisposable
     {
-        readonly TestService service = new TestService();
+        readonly TestService service;
         readonly string folder = Path.Combine(Path.GetTempPath(), "briletia-" + Guid.NewGuid().ToString("N"));
         Device.Device device;
 
-        public Phone()
+        public Phone(Func<string, string> seed = null, Action<Microsoft.AspNetCore.Builder.WebApplication> replies = null)
         {
+            service = new TestService(seed, replies);
             Screen = Restart();
         }
 

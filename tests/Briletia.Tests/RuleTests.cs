@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace Briletia.Tests
@@ -90,6 +91,14 @@ namespace Briletia.Tests
                 Assert.Contains("! Please enter Value in decimal format.", phone.Do("type lv_new_proposal 3 10", "type lv_new_proposal 5 x", "tap btn_submit"));
                 Assert.StartsWith("# Tension Details", phone.Do("tap btn_close"));
             }
+
+            // With no responsible person to choose from, the choice is still asked for.
+            using (var phone = new Phone(replies: TestService.Replies("NLLIS_Read_Team_BasedOnRole", "<html><body>Service Unavailable</body></html>", "text/html")))
+            {
+                phone.SignIn("meera", "meera123");
+                phone.Do("tap btn_my_tensions", "row lv_results 0", "tap btn_add_proposal");
+                Assert.Contains("! please select Resposible", phone.Do("type lv_new_proposal 0 Recount", "tap btn_submit"));
+            }
         }
 
         [Fact]
@@ -124,6 +133,34 @@ namespace Briletia.Tests
                 Assert.Contains("[1] Tension Name | [Stock count mismatch] (off)", screen);
                 Assert.DoesNotContain("btn_update", screen);
                 Assert.DoesNotContain("btn_add_proposal", screen);
+            }
+        }
+
+        [Fact]
+        public void Details_find_the_stored_owner_by_its_whole_id_and_keep_one_the_lists_lack()
+        {
+            // Ann's value 100 lies inside the other ids of the Stores team, and she comes first.
+            Func<string, string> seed = text => text
+                .Replace("\"employees\": [", "\"employees\": [ { \"globalId\": \"0000100\", \"userName\": \"ann\", \"password\": \"ann123\", \"firstName\": \"Ann\", \"lastName\": \"Bose\" },")
+                .Replace("\"team\": [ \"0001003\", \"0001004\", \"0001005\" ]", "\"team\": [ \"0000100\", \"0001003\", \"0001004\", \"0001005\" ]");
+            using (var phone = new Phone(seed))
+            {
+                phone.SignIn("meera", "meera123");
+                Assert.Contains("[4] Tension Owner | {Select | Ann Bose | *Meera Iyer | John Dsouza | Li Wen}", phone.Do("tap btn_my_tensions", "row lv_results 0"));
+                phone.Do("back", "back", "drawer", "tap btn_sign_out", "sheet 1");
+                phone.SignIn();
+                Assert.Contains("[4] Resposibility | John Dsouza", phone.Do("tap btn_proposal_resp_person", "row lv_results 1", "row lv_results 0"));
+            }
+
+            // Meera has left the Stores team, and her tension's status is not in the status list.
+            seed = text => text.Replace("\"team\": [ \"0001003\", \"0001004\", \"0001005\" ]", "\"team\": [ \"0001004\", \"0001005\" ]")
+                .Replace("\"owner\": \"0001003\", \"createdBy\": \"0001003\", \"createdDays\": -5, \"dueDays\": 30, \"status\": 1", "\"owner\": \"0001003\", \"createdBy\": \"0001003\", \"createdDays\": -5, \"dueDays\": 30, \"status\": 9");
+            using (var phone = new Phone(seed))
+            {
+                phone.SignIn();
+                Assert.Contains("[4] Tension Owner | {*0001003}", phone.Do("tap btn_tension_sec_circle", "row lv_results 2", "row lv_results 1"));
+                Assert.Contains("! Tension Updated Successfully", phone.Do("tap btn_update"));
+                Assert.Contains("[4] Tension Owner | {*0001003}", phone.Do("row lv_results 1"));
             }
         }
 

@@ -54,6 +54,16 @@ namespace Briletia.Tests
         }
 
         [Fact]
+        public void A_page_in_place_of_the_services_reply_is_shown_as_its_error()
+        {
+            using (var phone = new Phone(replies: TestService.Replies("NllIS_UserLogin", "<html><body>Service Unavailable</body></html>", "text/html")))
+            {
+                Assert.Contains("! Something wrong happened, please try again.", phone.SignIn());
+                Assert.StartsWith("# Sign In", phone.Screen);
+            }
+        }
+
+        [Fact]
         public void Signing_out_asks_first_and_the_next_start_shows_sign_in()
         {
             using (var phone = new Phone())

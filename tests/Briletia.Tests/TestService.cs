@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Briletia.Service;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 
 namespace Briletia.Tests
 {
@@ -26,10 +28,30 @@ namespace Briletia.Tests
             return url;
         }
 
-        public TestService()
+        /// <summary>
+        /// The seed may be changed first, and a test may give methods replies of its own.
+        /// </summary>
+        public TestService(Func<string, string> seed = null, Action<WebApplication> replies = null)
         {
-            app = ServiceHost.Build(new[] { "--urls", Url });
+            string seedPath = null;
+            if (seed != null)
+            {
+                seedPath = Path.Combine(Path.GetTempPath(), "briletia-seed-" + Guid.NewGuid().ToString("N") + ".json");
+                File.WriteAllText(seedPath, seed(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
+            }
+            app = ServiceHost.Build(new[] { "--urls", Url }, seedPath);
+            if (seedPath != null)
+                File.Delete(seedPath);
+            replies?.Invoke(app);
             app.StartAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// The method answers 200 with this body instead of its own reply.
+        /// </summary>
+        public static Action<WebApplication> Replies(string method, string body, string contentType = "text/xml")
+        {
+            return app => app.MapPost("/MobileApi/Myservice.asmx/" + method, () => Results.Content(body, contentType));
         }
 
         public void Dispose()

@@ -70,7 +70,7 @@ namespace Briletia.Code.ViewModels
                 posttens.Add("ProposalStatus", proposalstatusID.ToString());
                 posttens.Add("ProposalRemarks", CommentText);
                 // Throws if no login response is held or its Table is empty; the catch below
-                // swallows that.
+                // shows the failure alert.
                 posttens.Add("CreatedBy", Constants.LoginResponseObj.Table[0].GLOBALID);
 
                 UserDialog.ShowDialog();
@@ -104,13 +104,13 @@ namespace Briletia.Code.ViewModels
                     UserDialog.ShowAlert("Failed to create Comment.");
                 }
 
-                // Skipped if an exception is thrown after ShowDialog, leaving the loading dialog
-                // on screen.
                 UserDialog.HideDialog();
             }
             catch (Exception ex)
             {
                 string m = ex.Message.ToString();
+                UserDialog.HideDialog();
+                UserDialog.ShowAlert("Failed to create Comment.");
             }
         }
     }
