@@ -14,6 +14,7 @@ namespace Briletia.Tests
     /// </summary>
     public sealed class TestService : IDisposable
     {
+        const string MethodPath = "/MobileApi/Myservice.asmx/";
         static readonly string Url = PickUrl();
         readonly WebApplication app;
 
@@ -24,7 +25,7 @@ namespace Briletia.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var url = "http://127.0.0.1:" + port;
-            Environment.SetEnvironmentVariable("BRILETIA_SERVICE_URL", url + "/MobileApi/Myservice.asmx/");
+            Environment.SetEnvironmentVariable("BRILETIA_SERVICE_URL", url + MethodPath);
             return url;
         }
 
@@ -51,7 +52,7 @@ namespace Briletia.Tests
         /// </summary>
         public static Action<WebApplication> Replies(string method, string body, string contentType = "text/xml")
         {
-            return app => app.MapPost("/MobileApi/Myservice.asmx/" + method, () => Results.Content(body, contentType));
+            return app => app.MapPost(MethodPath + method, () => Results.Content(body, contentType));
         }
 
         public void Dispose()
