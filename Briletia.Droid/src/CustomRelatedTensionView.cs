@@ -135,7 +135,7 @@ namespace Briletia.Droid
     {
         public void SetInt(string key, int value)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             var editor = pref.Edit();
             editor.PutInt(key, value);
             // Commit writes synchronously before the method returns, so a following Get sees the
@@ -145,14 +145,14 @@ namespace Briletia.Droid
 
         public int GetInt(string key)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             // A missing key returns 0, so a caller cannot tell an unset key from a stored zero.
             return pref.GetInt(key, 0);
         }
 
         public void SetLong(string key, long value)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             var editor = pref.Edit();
             editor.PutLong(key, value);
             editor.Commit();
@@ -160,14 +160,14 @@ namespace Briletia.Droid
 
         public long GetLong(string key)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             // A missing key returns 0 here as well.
             return pref.GetLong(key, 0);
         }
 
         public void SetBool(string key, bool value)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             var editor = pref.Edit();
             editor.PutBoolean(key, value);
             editor.Commit();
@@ -175,14 +175,14 @@ namespace Briletia.Droid
 
         public bool GetBool(string key)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             // A missing key reads as false.
             return pref.GetBoolean(key, false);
         }
 
         public void SetString(string key, string value)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             var editor = pref.Edit();
             editor.PutString(key, value);
             editor.Commit();
@@ -190,7 +190,7 @@ namespace Briletia.Droid
 
         public string GetString(string key)
         {
-            var pref = Application.Context.GetSharedPreferences("AndroidUserPreferences", FileCreationMode.Private);
+            var pref = Application.Context.GetSharedPreferences(Constants.USER_PREFS_FILE, FileCreationMode.Private);
             // A missing key reads as an empty string, not null.
             return pref.GetString(key, "");
         }

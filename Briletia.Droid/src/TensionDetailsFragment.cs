@@ -27,7 +27,7 @@ namespace Briletia.Droid
         /// Header texts are indexed by tab position, so there must be one entry per page in the
         /// fragments list.
         /// </summary>
-        private readonly string[] _tabHeader = { "TENSION DETAILS", "SMART PROPOSALS" };
+        private readonly string[] _tabHeader = { Constants.TENSION_DETAILS_STR, Constants.SMART_PROPOSALS_STR };
         private TabLayout _tabLayout;
         private BaseActivity activity;
         

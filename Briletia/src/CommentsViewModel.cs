@@ -36,7 +36,7 @@ namespace Briletia
         public CommentsViewModel()
         {
             PostParameters = new Dictionary<string, string>();
-            ViewTitle = "Comments Zone";
+            ViewTitle = Constants.COMMENTS_ZONE;
 
             CommentListItemSource = new ObservableCollection<CommentsTable>();
 
@@ -130,8 +130,8 @@ namespace Briletia
                         // the message comes back.
                         _token = Mvx.Resolve<IMvxMessenger>().Subscribe<UpdateMessenger>(async (message) => await OnUpdateMessage(message));
                     }
-                    Constants.From_Page = "Smart Proposal";
-                    Constants.ANALYTICS_TITLE = "Post Comment";
+                    Constants.From_Page = Constants.SMART_PROPOSAL;
+                    Constants.ANALYTICS_TITLE = Constants.CREATE_COMMENT;
                     ShowViewModel<NewSuggestionViewModel>();
                 }
                 catch (Exception ex)
@@ -146,7 +146,7 @@ namespace Briletia
 
             // Only messages from the comment editor trigger a reload; other pages publishing
             // UpdateMessenger are ignored and leave the subscription in place.
-            if (obj.FromPage == "Post Comment")
+            if (obj.FromPage == Constants.CREATE_COMMENT)
             {
                 UserDialog.ShowDialog(null);
 
@@ -180,7 +180,7 @@ namespace Briletia
 
                 // An empty reply or the server's own error text is treated as no data, keeping the
                 // current list without an alert.
-                if (!string.IsNullOrEmpty(data) && data != "Something wrong happened, please try again.")
+                if (!string.IsNullOrEmpty(data) && data != Constants.ERROR_STRING)
                 {
                     try
                     {
@@ -194,12 +194,12 @@ namespace Briletia
                         }
                         else
                         {
-                            UserDialog.ShowAlert("Something wrong happened, please try again.");
+                            UserDialog.ShowAlert(Constants.ERROR_STRING);
                         }
                     }
                     catch (Exception)
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
 
 
@@ -209,7 +209,7 @@ namespace Briletia
             catch (Exception ex)
             {
                 ex.Message.ToString();
-                UserDialog.ShowAlert("Something wrong happened, please try again.");
+                UserDialog.ShowAlert(Constants.ERROR_STRING);
             }
         
 

@@ -44,8 +44,8 @@ namespace Briletia
 		public const string DATE_FORMAT = "dd MMM yyyy";
 
 		/// <summary>
-		/// Same text as the literal key SideMenuViewModel uses to set and clear the login flag, so
-		/// changing only one of them breaks that link.
+		/// Key of the saved login flag: SideMenuViewModel sets it, sign-out clears it and the app's
+		/// start reads it.
 		/// </summary>
 		public const string USER_PREFS_USER_LOGGED_IN = "USERLOGGEDIN";
 
@@ -69,8 +69,8 @@ namespace Briletia
 		public const string CREATE_COMMENT = "Post Comment";
 
 		/// <summary>
-		/// These six titles must stay equal to the side menu item titles, because both navigation
-		/// paths write them into ANALYTICS_TITLE.
+		/// These six titles are also the side menu item titles, and both navigation paths write
+		/// them into ANALYTICS_TITLE.
 		/// </summary>
 		public const string TENSION_STATISTICS = "Tension Analytics";
 		public const string TENSION_SEC_CIR = "Tension Secretary-Circle";

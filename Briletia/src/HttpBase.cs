@@ -27,9 +27,8 @@ namespace Briletia
 
         /// <summary>
         /// Every call returns a string and never null. On a send exception, any non-200 status or a
-        /// body that is not the XML wrapper the result is the fixed text "Something wrong happened,
-        /// please try again.". The callers below compare against that exact text, so any change to
-        /// it must be made everywhere.
+        /// body that is not the XML wrapper the result is the fixed text Constants.ERROR_STRING, which
+        /// the callers below compare against.
         /// </summary>
         internal static async Task<string> GetHttpResponse (string url, Dictionary<string, string> postParameters, HttpMethod httpMethod = null)
         {
@@ -99,11 +98,11 @@ namespace Briletia
 							result = ((ResposeXML)new XmlSerializer (typeof(ResposeXML)).Deserialize (ms)).Text;
 						}
 					} catch (InvalidOperationException) {
-						result = "Something wrong happened, please try again.";
+						result = Constants.ERROR_STRING;
 					}
 				} else {
 					//fatal error happened
-					result = "Something wrong happened, please try again.";
+					result = Constants.ERROR_STRING;
 				}
 
 
@@ -124,7 +123,7 @@ namespace Briletia
 
 			// An empty list means the call or the parse failed. A list holding only the -1 entry
 			// means the service returned no rows.
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					// Any JSON error is swallowed by the empty catch, and the list is returned as
 					// built so far.
@@ -161,7 +160,7 @@ namespace Briletia
             // empty list means failure.
             var result = await HttpBase .GetHttpResponse("NLLIS_Read_CirclesGroup_BasedOnRole", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -191,7 +190,7 @@ namespace Briletia
             // GlobalId keys.
             var result = await HttpBase.GetHttpResponse("NLLIS_Read_CirclesGroup_BasedOnRole_Version1", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -223,7 +222,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("NLLIS_Read_Circles_BasedOnRole", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -254,7 +253,7 @@ namespace Briletia
             // Same parameters as GetCircles, posted to the _Version1 endpoint.
             var result = await HttpBase.GetHttpResponse("NLLIS_Read_Circles_BasedOnRole_Version1", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -280,7 +279,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("NllIS_FunctionalHead", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -311,7 +310,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("NLLIS_Read_Team_BasedOnRole", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -337,7 +336,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("GetCustomers", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -363,7 +362,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("GetProducts", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -391,7 +390,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("GetLibrary", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					DropDownResponse model = JsonConvert.DeserializeObject<DropDownResponse> (result);
 
@@ -430,7 +429,7 @@ namespace Briletia
             postDictionary.Add("ProposalId", string.IsNullOrEmpty(proposalID) ? "0" : proposalID);
             var result = await HttpBase.GetHttpResponse("NllIS_Read_RoleId", postDictionary);
 
-			if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+			if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
 				try {
 					RoleResponse model = JsonConvert.DeserializeObject<RoleResponse> (result);
 					// Only the first row is read, and any later rows are ignored. A null Table

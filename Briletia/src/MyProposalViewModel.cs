@@ -36,7 +36,7 @@ namespace Briletia
         async Task OnUpdateMessage(UpdateMessenger obj)
         {
             // Updates from other pages are ignored and leave the subscription active.
-            if (obj.FromPage != "Smart Proposal")
+            if (obj.FromPage != Constants.SMART_PROPOSAL)
             {
                 return;
             }
@@ -196,10 +196,10 @@ namespace Briletia
                 }
                 else if (item.CellType == CellTypes.DatePicker)
                 {
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Today.Date;
                 }
                 else
@@ -218,7 +218,7 @@ namespace Briletia
             string response = await HttpBase.GetHttpResponse(str, postParameters);
             // The error text compared here is the same one shown in alerts, so such a response is
             // skipped silently without an alert.
-            if (!string.IsNullOrEmpty(response) && response != "Something wrong happened, please try again.")
+            if (!string.IsNullOrEmpty(response) && response != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -231,19 +231,19 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch (Exception)
                 {
-                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
         }
 
         public MyProposalViewModel()
         {
-            ViewTitle = "My Proposals";
+            ViewTitle = Constants.MY_PROPOSALS;
 
             DateRadioGroup = new ListViewItem { Index = 0, Title = "Date Category", DefaultCellType = CellTypes.LabelLabel, EditableCellType = CellTypes.RadioGroup, IsEditable = true };
             FromDateDatePicker = new ListViewItem { Index = 1, Title = "From Date", DefaultCellType = CellTypes.LabelLabel, EditableCellType = CellTypes.DatePicker, IsEditable = true, MinDate = DateTime.Now.AddYears(-2), MaxDate = DateTime.Now.AddYears(2) };
@@ -263,8 +263,8 @@ namespace Briletia
             PostParameters.Add("DateType", "0");
             // Default range: the last 60 days up to today, by created date (DateType "0"), using
             // the same "dd MMM yyyy" format the date pickers show.
-            PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-            PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+            PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+            PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             PostParameters.Add("Search", SearchTextBox.Text ?? "%");
 
             // Filter setup and the first load run off the constructor while the page is already
@@ -277,10 +277,10 @@ namespace Briletia
                 DateRadioGroup.Items.Add(new DropDownTable { Text = "Due Date", Value = 1 });
                 DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-                FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                 FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 
-                ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                 ToDateDatePicker.Date = DateTime.Today.Date;
 
                 // Display order of the filter panel follows the order of these Add calls. The

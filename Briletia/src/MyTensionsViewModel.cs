@@ -19,7 +19,7 @@ namespace Briletia
 
         public MyTensionsViewModel()
         {
-            ViewTitle = "My Tensions";
+            ViewTitle = Constants.MY_TENSIONS;
             ListItemSource = new ObservableCollection<TensionTable>();
             FilterItemSource = new ObservableCollection<ListViewItem>();
             PostParameters = new Dictionary<string, string>();
@@ -37,8 +37,8 @@ namespace Briletia
             PostParameters.Add("DateType", "0");
             // The default range covers the last 60 days up to today, e.g. 10 Jan back to 11 Nov,
             // and matches the picker defaults set below.
-            PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-            PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+            PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+            PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             PostParameters.Add("Search", "%");
             // The dialogs, filter setup and first load run off the constructor so building the
             // view model does not wait on the network.
@@ -59,10 +59,10 @@ namespace Briletia
                 DateRadioGroup.Items.Add(new DropDownTable { Text = "Due Date", Value = 1 });
                 DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-                FromDateDatePicker.Text = DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy");
+                FromDateDatePicker.Text = DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                 FromDateDatePicker.Date = DateTime.Now.Date.AddDays(-60);
 
-                ToDateDatePicker.Text = DateTime.Now.Date.ToString("dd MMM yyyy");
+                ToDateDatePicker.Text = DateTime.Now.Date.ToString(Constants.DATE_FORMAT);
                 ToDateDatePicker.Date = DateTime.Now.Date;
 
                 // The view is bound to the collection, so the rows are added on the main thread.
@@ -144,7 +144,7 @@ namespace Briletia
         /// </summary>
         async Task OnUpdateMessage(UpdateMessenger obj)
         {
-            if (obj.FromPage == "Tension Details")
+            if (obj.FromPage == Constants.TENSION_DETAILS)
             {
                 UserDialog.ShowDialog(null);
                 try
@@ -288,9 +288,9 @@ namespace Briletia
                 {
                     // Both pickers are reset whenever any date cell is met, so this runs once per
                     // date cell with the same result.
-                    FromDateDatePicker.Text = DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Now.Date.AddDays(-60);
-                    ToDateDatePicker.Text = DateTime.Now.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Now.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Now.Date;
                 }
                 else
@@ -335,7 +335,7 @@ namespace Briletia
             var response = await HttpBase.GetHttpResponse(str, postParameters);
             // An empty reply or the server's error text leaves the current list unchanged, with no
             // alert.
-            if (!string.IsNullOrEmpty(response) && response != "Something wrong happened, please try again.")
+            if (!string.IsNullOrEmpty(response) && response != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -348,12 +348,12 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch (Exception)
                 {
-                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
         }

@@ -94,7 +94,7 @@ namespace Briletia
                     DefaultCellType = CellTypes.LabelLabel,
                     EditableCellType = CellTypes.DatePicker,
                     MinDate = DateTime.Now.Date.AddYears(-2),
-                    MaxDate = DateTime.ParseExact(date, "dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                    MaxDate = DateTime.ParseExact(date, Constants.DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture),
                     IsEditable = true
                 };
 
@@ -149,7 +149,7 @@ namespace Briletia
 
         public NewProposalViewModel()
         {
-            ViewTitle = "Add Smart Proposal";
+            ViewTitle = Constants.ADD_PROPOSAL;
             NewPropItemSource = new ObservableCollection<ListViewItem>();
         }
 
@@ -205,13 +205,13 @@ namespace Briletia
 
                 if (!ValidationUtility.IsDecimal(QuantityTextBox.Text))
                 {
-                    UserDialog.ShowAlert("Please enter Quantity in decimal format.");
+                    UserDialog.ShowAlert(Constants.QUANTITY_ERROR);
                     return;
                 }
 
                 if (!ValidationUtility.IsDecimal(ValueinLacTextBox.Text))
                 {
-                    UserDialog.ShowAlert("Please enter Value in decimal format.");
+                    UserDialog.ShowAlert(Constants.VALUE_ERROR);
                     return;
                 }
 
@@ -238,7 +238,7 @@ namespace Briletia
                 var response = await HttpBase.GetHttpResponse("NLLIS_Insert_ProposalDetails", senddata, null);
 
                 // This text counts as a failure even though it is a non-empty response.
-                if (!String.IsNullOrEmpty(response) && response != "Something wrong happened, please try again.")
+                if (!String.IsNullOrEmpty(response) && response != Constants.ERROR_STRING)
                 {
                     try
                     {
@@ -253,22 +253,22 @@ namespace Briletia
 
                             // Subscribers can tell which screen caused the update by the "Add
                             // Smart Proposal" tag.
-                            var updateMessanger = new UpdateMessenger(this, "Add Smart Proposal");
+                            var updateMessanger = new UpdateMessenger(this, Constants.ADD_PROPOSAL);
                             Mvx.Resolve<IMvxMessenger>().Publish(updateMessanger);
                         }
                         else
                         {
-                            UserDialog.ShowAlert("Failed to create Smart Proposal.");
+                            UserDialog.ShowAlert(Constants.FAILED_NEWPROPOSAL);
                         }
                     }
                     catch (Exception)
                     {
-                        UserDialog.ShowAlert("Failed to create Smart Proposal.");
+                        UserDialog.ShowAlert(Constants.FAILED_NEWPROPOSAL);
                     }
                 }
                 else
                 {
-                    UserDialog.ShowAlert("Failed to create Smart Proposal.");
+                    UserDialog.ShowAlert(Constants.FAILED_NEWPROPOSAL);
                 }
 
                 UserDialog.HideDialog();

@@ -24,19 +24,19 @@ namespace Briletia
     /// </summary>
     public NewSuggestionViewModel ()
     {
-      if (Constants.From_Page == "Smart Proposal") {
+      if (Constants.From_Page == Constants.SMART_PROPOSAL) {
         IsFromComments = true;
         _KeyText = Constants.Key_comment;
-        _ButtonText = "Post Comment";
+        _ButtonText = Constants.CREATE_COMMENT;
         HintforComment = "Max 200 characters";
       }else{
         _KeyText = Constants.Key_suggestion;
-        _ButtonText = "Post Suggestion";
+        _ButtonText = Constants.CREATE_SUGGESTION;
         HintforComment = "Max 200 characters";
       }
       // IsFromComments is true only when From_Page was "Smart Proposal", so every other value
       // gives the suggestion title.
-      ViewTitle = IsFromComments ? "Post Comment" : "Post Suggestion";
+      ViewTitle = IsFromComments ? Constants.CREATE_COMMENT : Constants.CREATE_SUGGESTION;
 
     }
     #endregion
@@ -128,7 +128,7 @@ namespace Briletia
 
     async Task PostClick ()
     {
-      if (Constants.From_Page == "Smart Proposal") {
+      if (Constants.From_Page == Constants.SMART_PROPOSAL) {
         if (string.IsNullOrWhiteSpace (SuggestionText)) {
           UserDialog.ShowAlert ("Please enter Comment");
           return;
@@ -158,7 +158,7 @@ namespace Briletia
           UserDialog.ShowDialog (); 
           string result = await HttpBase.GetHttpResponse ("Nll_InsertProposalRemarks", PostParameters);
 
-          if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+          if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
             var rootObject = JsonConvert.DeserializeObject<NewTenReponse> (result);
             if (rootObject != null) {
               // The popup parameter travels with the navigation request; only the anonymous object
@@ -168,22 +168,22 @@ namespace Briletia
 
               // Publishes after the success alert; a list screen that subscribed for "Post
               // Suggestion" ignores this message.
-              var updateMessenger = new UpdateMessenger (this, "Post Comment");
+              var updateMessenger = new UpdateMessenger (this, Constants.CREATE_COMMENT);
               Mvx.Resolve<IMvxMessenger> ().Publish (updateMessenger);
 
 
             } else {
-              UserDialog.ShowAlert ("Failed to create Comment.");
+              UserDialog.ShowAlert (Constants.FAILED_NEW_COMMENT);
             }
           } else {
-            UserDialog.ShowAlert ("Failed to create Comment.");
+            UserDialog.ShowAlert (Constants.FAILED_NEW_COMMENT);
           }
           UserDialog.HideDialog ();
         } catch (Exception ex) {
 
           ex.Message.ToString ();
           UserDialog.HideDialog ();
-          UserDialog.ShowAlert ("Failed to create Comment.");
+          UserDialog.ShowAlert (Constants.FAILED_NEW_COMMENT);
         }
 
 
@@ -208,7 +208,7 @@ namespace Briletia
           UserDialog.ShowDialog (); 
           string result = await HttpBase.GetHttpResponse ("NLLIS_Insert_SuggestionsOrFeedBack", PostParameters);
 
-          if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+          if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
             var rootObject = JsonConvert.DeserializeObject<NewTenReponse> (result);
             if (rootObject != null) {
               ShowViewModel<NewSuggestionViewModel> (new { popup = "pop" });
@@ -216,20 +216,20 @@ namespace Briletia
 
               // This text must match the value that SuggestionsViewModel.OnUpdateMessage compares
               // against, or the list won't reload.
-              var updateMessenger = new UpdateMessenger (this, "Post Suggestion");
+              var updateMessenger = new UpdateMessenger (this, Constants.CREATE_SUGGESTION);
               Mvx.Resolve<IMvxMessenger> ().Publish (updateMessenger);
 
             } else {
-              UserDialog.ShowAlert ("Failed to create Suggestion.");
+              UserDialog.ShowAlert (Constants.FAILED_NEW_SUGGESTION);
             }
           } else {
-            UserDialog.ShowAlert ("Failed to create Suggestion.");
+            UserDialog.ShowAlert (Constants.FAILED_NEW_SUGGESTION);
           }
           UserDialog.HideDialog ();
         } catch (Exception ex) {
           ex.Message.ToString ();
           UserDialog.HideDialog ();
-          UserDialog.ShowAlert ("Failed to create Suggestion.");
+          UserDialog.ShowAlert (Constants.FAILED_NEW_SUGGESTION);
         }
       }
      

@@ -45,7 +45,7 @@ namespace Briletia
         public NewTensionViewModel()
 		{
             firstTimeLoad = true;
-            ViewTitle = "New Tension";
+            ViewTitle = Constants.NEW_TENSION;
             NewTensionItemSource = new ObservableCollection<ListViewItem>();
             TensionTypeComboBox = new ListViewItem
             {
@@ -254,11 +254,11 @@ namespace Briletia
 
             else if (!ValidationUtility.IsDecimal(QuantityTextBox.Text))
             {
-                UserDialog.ShowAlert("Please enter Quantity in decimal format.");
+                UserDialog.ShowAlert(Constants.QUANTITY_ERROR);
             }
             else if (!ValidationUtility.IsDecimal(ValueinLacTextBox.Text))
             {
-                UserDialog.ShowAlert("Please enter Value in decimal format.");
+                UserDialog.ShowAlert(Constants.VALUE_ERROR);
             }
             else
             {
@@ -283,7 +283,7 @@ namespace Briletia
                 var response = await HttpBase.GetHttpResponse("InsertNewTension", x);
                 // This text is compared exactly, so a failure reply worded any other way goes on
                 // to the JSON parse and ends in the catch or null branch.
-                if (!string.IsNullOrEmpty(response) && response != "Something wrong happened, please try again.")
+                if (!string.IsNullOrEmpty(response) && response != Constants.ERROR_STRING)
                 {
                     try
                     {
@@ -298,17 +298,17 @@ namespace Briletia
                         }
                         else
                         {
-                            UserDialog.ShowAlert("Failed to create New Tension.");
+                            UserDialog.ShowAlert(Constants.FAILED_NEWTENSION);
                         }
                     }
                     catch (Exception)
                     {
-                        UserDialog.ShowAlert("Failed to create New Tension.");
+                        UserDialog.ShowAlert(Constants.FAILED_NEWTENSION);
                     }
                 }
                 else
                 {
-                    UserDialog.ShowAlert("Failed to create New Tension.");
+                    UserDialog.ShowAlert(Constants.FAILED_NEWTENSION);
                 }
                 // The dialog is hidden on every path after the request, including a failed parse.
                 UserDialog.HideDialog();

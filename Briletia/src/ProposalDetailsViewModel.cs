@@ -127,7 +127,7 @@ namespace Briletia
         /// </summary>
         public ProposalDetailsViewModel() : base()
         {
-            ViewTitle = "Smart Proposal";
+            ViewTitle = Constants.SMART_PROPOSAL;
 
             TensionDetailsItemSource = new ObservableCollection<ListViewItem>();
             ProposalDetailsItemSource = new ObservableCollection<ListViewItem>();
@@ -282,7 +282,7 @@ namespace Briletia
             ProposalTextbox = new ListViewItem
             {
                 Index = 1,
-                Title = "Smart Proposal",
+                Title = Constants.SMART_PROPOSAL,
                 DefaultCellType = CellTypes.LabelMultiLine,
                 EditableCellType = CellTypes.LabelMultiLineTextEdit,
                 TextMaxLength = 250
@@ -523,7 +523,7 @@ namespace Briletia
                         string _strResult = await HttpBase.GetHttpResponse("getProposalDetailsByProposalId", PostParameters, null);
                         // The service returns this exact text on failure instead of an error
                         // status, so it is treated the same as an empty reply.
-                        if (!string.IsNullOrEmpty(_strResult) && _strResult != "Something wrong happened, please try again.")
+                        if (!string.IsNullOrEmpty(_strResult) && _strResult != Constants.ERROR_STRING)
                         {
                             try
                             {
@@ -577,7 +577,7 @@ namespace Briletia
                                     // parsed with InvariantCulture, like the proposal dates below.
                                     // A text that isn't in "dd MMM yyyy" form throws here and ends
                                     // in the generic alert.
-                                    ProposalDueDateDatePicker.MaxDate = DateTime.ParseExact(TensionDuedateDatePicker.Text, "dd MMM yyyy", CultureInfo.InvariantCulture);
+                                    ProposalDueDateDatePicker.MaxDate = DateTime.ParseExact(TensionDuedateDatePicker.Text, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
 
                                     ActualClosureDateDatePicker.Text = currentTension.TensionActualClosureDate;
                                     StatusTextBox.Text = currentTension.TensionStatus;
@@ -653,7 +653,7 @@ namespace Briletia
                                             {
                                                 // An empty or blank date string is left unparsed,
                                                 // and the picker keeps its default Date.
-                                                ProposalDueDateDatePicker.Date = DateTime.ParseExact(ProposalDueDateDatePicker.Text, "dd MMM yyyy", CultureInfo.InvariantCulture);
+                                                ProposalDueDateDatePicker.Date = DateTime.ParseExact(ProposalDueDateDatePicker.Text, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                             }
                                             ProposalStatusComboBox.SelectedItem = ProposalStatusComboBox.Items.FirstOrDefault(
                                                 o => o.Value == currentProposal.ProposalStatus);
@@ -661,7 +661,7 @@ namespace Briletia
                                             ProposalStatusDateDatePicker.Text = currentProposal.ProposalStatusDate == null ? string.Empty : currentProposal.ProposalStatusDate;
                                             if (!string.IsNullOrEmpty(ProposalStatusDateDatePicker.Text.Trim()))
                                             {
-                                                ProposalStatusDateDatePicker.Date = DateTime.ParseExact(ProposalStatusDateDatePicker.Text, "dd MMM yyyy", CultureInfo.InvariantCulture);
+                                                ProposalStatusDateDatePicker.Date = DateTime.ParseExact(ProposalStatusDateDatePicker.Text, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                             }
 
                                             // The fallback takes item 0 from UOMComboBox, not from
@@ -756,17 +756,17 @@ namespace Briletia
                                 }
                                 else
                                 {
-                                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                                 }
                             }
                             catch (Exception ex)
                             {
-                                UserDialog.ShowAlert("Something wrong happened, please try again.");
+                                UserDialog.ShowAlert(Constants.ERROR_STRING);
                             }
                         }
                         else
                         {
-                            UserDialog.ShowAlert("Something wrong happened, please try again.");
+                            UserDialog.ShowAlert(Constants.ERROR_STRING);
                         }
                         // Notifies both lists and the update button again, in case the view bound
                         // them before the worker thread filled them.
@@ -776,7 +776,7 @@ namespace Briletia
                     }
                     catch (Exception)
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                     // The selection handlers are attached only after loading finishes, whether or
                     // not it succeeded, so setting SelectedItem while loading does not start any
@@ -873,13 +873,13 @@ namespace Briletia
 
             if (!ValidationUtility.IsDecimal(QuantityTextbox_Prop.Text))
             {
-                UserDialog.ShowAlert("Please enter Quantity in decimal format.");
+                UserDialog.ShowAlert(Constants.QUANTITY_ERROR);
                 return;
             }
 
             if (!ValidationUtility.IsDecimal(ValueTextbox.Text))
             {
-                UserDialog.ShowAlert("Please enter Value in decimal format.");
+                UserDialog.ShowAlert(Constants.VALUE_ERROR);
                 return;
             }
 
@@ -920,7 +920,7 @@ namespace Briletia
             var _str = await HttpBase.GetHttpResponse("UpdateProposalDetails", PostParameters, null);
             if (!string.IsNullOrEmpty(_str))
             {
-                if (_str != "Something wrong happened, please try again.")
+                if (_str != Constants.ERROR_STRING)
                 {
                     // The service reports success with the exact reply "1". Any other reply counts
                     // as failure.
@@ -930,23 +930,23 @@ namespace Briletia
                         // "Smart Proposal" is published so subscribers can refresh.
                         this.ShowViewModel<ProposalDetailsViewModel>(new { pop = "pop" });
                         UserDialog.ShowAlert("Smart Proposal updated");
-                        UpdateMessenger _updateMessenger = new UpdateMessenger(this, "Smart Proposal");
+                        UpdateMessenger _updateMessenger = new UpdateMessenger(this, Constants.SMART_PROPOSAL);
                         Mvx.Resolve<IMvxMessenger>().Publish(_updateMessenger);
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Failed to update Proposal.");
+                        UserDialog.ShowAlert(Constants.FAILED_PPROPOSAL_UPDATE);
                     }
 
                 }
                 else
                 {
-                    UserDialog.ShowAlert("Failed to update Proposal.");
+                    UserDialog.ShowAlert(Constants.FAILED_PPROPOSAL_UPDATE);
                 }
             }
             else
             {
-                UserDialog.ShowAlert("Failed to update Proposal.");
+                UserDialog.ShowAlert(Constants.FAILED_PPROPOSAL_UPDATE);
             }
             UserDialog.HideDialog();
         }

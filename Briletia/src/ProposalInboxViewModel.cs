@@ -68,7 +68,7 @@ namespace Briletia
 			{
 				// Only updates from this page name show the busy dialog; the reload below runs for
 				// every UpdateMessenger.
-				if (obj.FromPage == "Smart Proposal")
+				if (obj.FromPage == Constants.SMART_PROPOSAL)
 				{
 					UserDialog.ShowDialog(null);
 				}
@@ -240,10 +240,10 @@ namespace Briletia
 				{
 					// Both date pickers are reset whenever any DatePicker row is reached, so with
 					// two date rows this runs twice with the same result.
-					FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+					FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 					FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 
-					ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+					ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 					ToDateDatePicker.Date = DateTime.Today.Date;
 				}
 				else
@@ -285,7 +285,7 @@ namespace Briletia
 			// the lists in Init does not trigger a second round of service calls.
 			firstTimeLoad = true;
 			firstTimeLoadCircle = true;
-			ViewTitle = "Proposal Inbox";
+			ViewTitle = Constants.PROPOSAL_INBOX;
 			ListItemSource = new ObservableCollection<ProposalTable>();
 			FilterItemSource = new ObservableCollection<ListViewItem>();
 			FilterLayoutVisibility = false;
@@ -459,15 +459,15 @@ namespace Briletia
 						// parameters.
 						DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 						FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 
-						ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+						ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 						ToDateDatePicker.Date = DateTime.Today.Date;
 
 						// Text and Date are set again: a caller-supplied date replaces only Text,
 						// while Date keeps the 60-day default set above.
-						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 						if (!string.IsNullOrEmpty(fromDate) && fromDate != "")
 						{
 							FromDateDatePicker.Text = fromDate;
@@ -477,7 +477,7 @@ namespace Briletia
 							FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 						}
 
-						ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+						ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 						if (!string.IsNullOrEmpty(toDate) && toDate != "")
 						{
 							ToDateDatePicker.Text = toDate;
@@ -535,13 +535,13 @@ namespace Briletia
 				PostParameters.Add("TensionOwner", Constants.LoginResponseObj.Table[0].GLOBALID);
 				PostParameters.Add("ProposalStatus", "%");
 				PostParameters.Add("DateType", "0");
-				PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-				PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+				PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+				PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
 
 				PostParameters.Add("Search", SearchTextBox.Text ?? "%");
 				// These two source pages pass their own circle, group, owner and date range,
 				// overriding the defaults set just above.
-				if (fromPage == "Proposal Secretary-Circle" || fromPage == "Proposal Resp Person")
+				if (fromPage == Constants.PROPOSAL_SEC_CIR || fromPage == Constants.PROPOSAL_OWNER_WISE)
 				{
 					PostParameters["TensionName"] = "%";
 					PostParameters["CircleName"] = circleId;
@@ -616,13 +616,13 @@ namespace Briletia
 
 						DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 						FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 
-						ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+						ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 						ToDateDatePicker.Date = DateTime.Today.Date;
 
-						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+						FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 						if (!string.IsNullOrEmpty(fromDate) && fromDate != "")
 						{
 							FromDateDatePicker.Text = fromDate;
@@ -632,7 +632,7 @@ namespace Briletia
 							FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 						}
 
-						ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+						ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 						if (!string.IsNullOrEmpty(toDate) && toDate != "")
 						{
 							ToDateDatePicker.Text = toDate;
@@ -681,7 +681,7 @@ namespace Briletia
 			var successMessage = await HttpBase.GetHttpResponse(str, postParameters);
 			// An empty reply or the service's generic error text is treated as no result and
 			// leaves the current list untouched without an alert.
-			if (!string.IsNullOrEmpty(successMessage) && successMessage != "Something wrong happened, please try again.")
+			if (!string.IsNullOrEmpty(successMessage) && successMessage != Constants.ERROR_STRING)
 			{
 				try
 				{
@@ -693,11 +693,11 @@ namespace Briletia
 						ListItemSource = new ObservableCollection<ProposalTable>(result.Table);
 					}
 					else
-						UserDialog.ShowAlert("Something wrong happened, please try again.");
+						UserDialog.ShowAlert(Constants.ERROR_STRING);
 				}
 				catch (Exception e)
 				{
-					UserDialog.ShowAlert("Something wrong happened, please try again.");
+					UserDialog.ShowAlert(Constants.ERROR_STRING);
 				}
 			}
 		}

@@ -54,7 +54,7 @@ namespace Briletia
 
 			// The flag is set before the saved response is read, so it stays true even when the
 			// parsing below fails.
-			userPreferences.SetBool("USERLOGGEDIN", true);
+			userPreferences.SetBool(Constants.USER_PREFS_USER_LOGGED_IN, true);
 
 			// A missing or malformed stored value, or a null Table list, ends in an exception that
 			// the empty catch swallows. The user fields then stay null, and the menu items below
@@ -94,20 +94,20 @@ namespace Briletia
 			homeScreenMenuItems = new List<MenuViewItem>
 			{
 				new MenuViewItem { Title = "Home", DefaultImage = "home", SelectedImage = "home" },
-				new MenuViewItem { Title = "New Tension", DefaultImage = "new_tension", SelectedImage = "new_tension" },
-				new MenuViewItem { Title = "My Tensions", DefaultImage = "my_tensions", SelectedImage = "my_tensions" },
-				new MenuViewItem { Title = "Tension Inbox", DefaultImage = "tension_inbox", SelectedImage = "tension_inbox" },
-                new MenuViewItem { Title = "My Proposals", DefaultImage = "my_proposals", SelectedImage = "my_proposals" },
-				new MenuViewItem { Title = "Proposal Inbox", DefaultImage = "proposal_inbox", SelectedImage = "proposal_inbox" },
-				new MenuViewItem { Title = "Suggestions Zone", DefaultImage = "suggestions_zone", SelectedImage = "suggestions_zone" },
+				new MenuViewItem { Title = Constants.NEW_TENSION, DefaultImage = "new_tension", SelectedImage = "new_tension" },
+				new MenuViewItem { Title = Constants.MY_TENSIONS, DefaultImage = "my_tensions", SelectedImage = "my_tensions" },
+				new MenuViewItem { Title = Constants.TENSION_INBOX, DefaultImage = "tension_inbox", SelectedImage = "tension_inbox" },
+                new MenuViewItem { Title = Constants.MY_PROPOSALS, DefaultImage = "my_proposals", SelectedImage = "my_proposals" },
+				new MenuViewItem { Title = Constants.PROPOSAL_INBOX, DefaultImage = "proposal_inbox", SelectedImage = "proposal_inbox" },
+				new MenuViewItem { Title = Constants.SUGGESTIONS_ZONE, DefaultImage = "suggestions_zone", SelectedImage = "suggestions_zone" },
 
-				new MenuViewItem { Title = "Tension Analytics", DefaultImage = "Tensions", SelectedImage = "Tensions" },
-				new MenuViewItem { Title = "Tension Secretary-Circle", DefaultImage = "Proposals", SelectedImage = "Proposals" },
-				new MenuViewItem { Title = "Tensions Owner Wise", DefaultImage = "Proposals", SelectedImage = "Proposals" },
+				new MenuViewItem { Title = Constants.TENSION_STATISTICS, DefaultImage = "Tensions", SelectedImage = "Tensions" },
+				new MenuViewItem { Title = Constants.TENSION_SEC_CIR, DefaultImage = "Proposals", SelectedImage = "Proposals" },
+				new MenuViewItem { Title = Constants.TENSION_OWNER_WISE, DefaultImage = "Proposals", SelectedImage = "Proposals" },
 
-				new MenuViewItem { Title = "Proposal Analytics", DefaultImage = "Proposals", SelectedImage = "Proposals" },
-				new MenuViewItem { Title = "Proposal Secretary-Circle", DefaultImage = "Proposals", SelectedImage = "Proposals" },
-				new MenuViewItem { Title = "Proposal Resp Person", DefaultImage = "Proposals", SelectedImage = "Proposals" }
+				new MenuViewItem { Title = Constants.PROPOSAL_STATISTICS, DefaultImage = "Proposals", SelectedImage = "Proposals" },
+				new MenuViewItem { Title = Constants.PROPOSAL_SEC_CIR, DefaultImage = "Proposals", SelectedImage = "Proposals" },
+				new MenuViewItem { Title = Constants.PROPOSAL_OWNER_WISE, DefaultImage = "Proposals", SelectedImage = "Proposals" }
 				
 			};
 		}
@@ -171,84 +171,84 @@ namespace Briletia
 				case "Home":
 					ShowViewModel<HomeViewModel>();
 					break;
-				case "Tension Inbox":
+				case Constants.TENSION_INBOX:
 					if (HttpBase.IsConnected())
 					{
 						ShowViewModel<TensionInboxViewModel>();
 					}
                     break;
-				case "Proposal Inbox":
+				case Constants.PROPOSAL_INBOX:
 					if (HttpBase.IsConnected())
 					{
 						ShowViewModel<ProposalInboxViewModel>();
 					}
 					break;
-				case "My Proposals":
+				case Constants.MY_PROPOSALS:
 					if (HttpBase.IsConnected())
 					{
 						ShowViewModel<MyProposalViewModel>();
 					}
 					break;
-				case "My Tensions":
+				case Constants.MY_TENSIONS:
 					if (HttpBase.IsConnected())
 					{
 						ShowViewModel<MyTensionsViewModel>();
 					}
 					break;
-				case "New Tension":
+				case Constants.NEW_TENSION:
 					if (HttpBase.IsConnected())
 					{
 						ShowViewModel<NewTensionViewModel>();
 					}
 					break;
-				case "Suggestions Zone":
+				case Constants.SUGGESTIONS_ZONE:
 					if (HttpBase.IsConnected())
 					{
 						ShowViewModel<SuggestionsViewModel>();
 					}
 					break;
-				case "Tension Analytics":
+				case Constants.TENSION_STATISTICS:
 					if (HttpBase.IsConnected())
 					{
 						// The analytics title is written to shared static state before navigating.
 						// The proposal variants below reuse the tension view models with
 						// isProposal = true.
-						Constants.ANALYTICS_TITLE = "Tension Analytics";
+						Constants.ANALYTICS_TITLE = Constants.TENSION_STATISTICS;
 						ShowViewModel<TensionStatisticsViewModel>();
 					}
 					break;
-				case "Tension Secretary-Circle":
+				case Constants.TENSION_SEC_CIR:
 					if (HttpBase.IsConnected())
 					{
-						Constants.ANALYTICS_TITLE = "Tension Secretary-Circle";
+						Constants.ANALYTICS_TITLE = Constants.TENSION_SEC_CIR;
 						ShowViewModel<TensionSecretaryCircleViewModel>();
 					}
 					break;
-				case "Tensions Owner Wise":
+				case Constants.TENSION_OWNER_WISE:
 					if (HttpBase.IsConnected())
 					{
-						Constants.ANALYTICS_TITLE = "Tensions Owner Wise";
+						Constants.ANALYTICS_TITLE = Constants.TENSION_OWNER_WISE;
 						ShowViewModel<TensionOwnerwiseViewModel>();
 					}
 					break;
-				case "Proposal Analytics":
+				case Constants.PROPOSAL_STATISTICS:
 					if (HttpBase.IsConnected())
 					{
-						Constants.ANALYTICS_TITLE = "Proposal Analytics";
+						Constants.ANALYTICS_TITLE = Constants.PROPOSAL_STATISTICS;
 						ShowViewModel<TensionStatisticsViewModel>(new { isProposal = true });
 					}
 					break;
-				case "Proposal Secretary-Circle":
+				case Constants.PROPOSAL_SEC_CIR:
 					if (HttpBase.IsConnected())
 					{
-						Constants.ANALYTICS_TITLE = "Proposal Secretary-Circle";
+						Constants.ANALYTICS_TITLE = Constants.PROPOSAL_SEC_CIR;
 						ShowViewModel<TensionSecretaryCircleViewModel>(new { isProposal = true });
 					}
 					break;
-				case "Proposal Resp Person":
+				case Constants.PROPOSAL_OWNER_WISE:
 					if (HttpBase.IsConnected())
 					{
-						Constants.ANALYTICS_TITLE = "Proposal Resp Person";
+						Constants.ANALYTICS_TITLE = Constants.PROPOSAL_OWNER_WISE;
 						ShowViewModel<TensionOwnerwiseViewModel>(new { isProposal = true });
 					}
 					break;
@@ -276,7 +276,7 @@ namespace Briletia
 		{
 			// Clears the same USERLOGGEDIN key the constructor set to true, before the view is
 			// notified and the login screen is shown.
-			Mvx.Resolve<IUserPreferences>().SetBool("USERLOGGEDIN", false);
+			Mvx.Resolve<IUserPreferences>().SetBool(Constants.USER_PREFS_USER_LOGGED_IN, false);
 			LogoutClicked = true;
 			// The login screen receives showTermsAccepted as the string "Yes", not as a bool.
 			ShowViewModel<LoginViewModel>(new { showTermsAccepted = "Yes" });

@@ -63,7 +63,7 @@ namespace Briletia
     Dictionary<string, string> PostParameters = new Dictionary<string, string> ();
     public SuggestionsViewModel ()
     {
-      ViewTitle = "Suggestions Zone";
+      ViewTitle = Constants.SUGGESTIONS_ZONE;
       ListItemSource = new ObservableCollection<SuggestionTable> ();
       // The load runs through Task.Run, so the constructor returns before any data arrives; until
       // then the list is the empty collection set just above.
@@ -109,7 +109,7 @@ namespace Briletia
         // An empty From_Page makes NewSuggestionViewModel take its suggestion branch instead of
         // the comment branch.
         Constants.From_Page = "";
-        Constants.ANALYTICS_TITLE = "Post Suggestion";
+        Constants.ANALYTICS_TITLE = Constants.CREATE_SUGGESTION;
         ShowViewModel<NewSuggestionViewModel> ();
       }
     }
@@ -120,7 +120,7 @@ namespace Briletia
     /// </summary>
     async Task OnUpdateMessage (UpdateMessenger obj)
     {
-      if (obj.FromPage == "Post Suggestion") {
+      if (obj.FromPage == Constants.CREATE_SUGGESTION) {
         UserDialog.ShowDialog ();
         // Any load error is swallowed so that the unsubscribe and HideDialog below still run.
         try
@@ -143,7 +143,7 @@ namespace Briletia
 
       // A null, empty or error-text response skips the update: the old list stays and no alert is
       // shown.
-      if (!string.IsNullOrEmpty (result) && result != "Something wrong happened, please try again.") {
+      if (!string.IsNullOrEmpty (result) && result != Constants.ERROR_STRING) {
         try {
           var jobj = JsonConvert.DeserializeObject<SuggestionsRespose> (result); 
           if (jobj != null) {
@@ -151,10 +151,10 @@ namespace Briletia
             // turns into the same alert.
             ListItemSource = new ObservableCollection<SuggestionTable> (jobj.Table);
           } else {
-            UserDialog.ShowAlert ("Something wrong happened, please try again."); 
+            UserDialog.ShowAlert (Constants.ERROR_STRING); 
           }
         } catch (Exception) {
-          UserDialog.ShowAlert ("Something wrong happened, please try again."); 
+          UserDialog.ShowAlert (Constants.ERROR_STRING); 
         }
 
       }

@@ -141,7 +141,7 @@ namespace Briletia
 
         public TensionDetailsViewModel()
         {
-            ViewTitle = "Tension Details";
+            ViewTitle = Constants.TENSION_DETAILS;
 
             UpdateBtnVisibility = false;
 
@@ -341,7 +341,7 @@ namespace Briletia
 
                                 // The server reports failure either as an empty reply or as this
                                 // exact text, so both count as failure before any JSON parsing.
-                                if (!String.IsNullOrEmpty(result) && result != "Something wrong happened, please try again.")
+                                if (!String.IsNullOrEmpty(result) && result != Constants.ERROR_STRING)
                                 {
                                     try
                                     {
@@ -357,7 +357,7 @@ namespace Briletia
                                                 tensionId = "pop"
                                             });
                                             UserDialog.ShowAlert("Tension Updated Successfully");
-                                            UpdateMessenger obj = new UpdateMessenger(this, "Tension Details");
+                                            UpdateMessenger obj = new UpdateMessenger(this, Constants.TENSION_DETAILS);
 
                                             // Other screens are told that the tension changed.
                                             // This screen's own handler ignores the "Tension
@@ -367,17 +367,17 @@ namespace Briletia
                                         }
                                         else
                                         {
-                                            UserDialog.ShowAlert("Failed to update Tension.");
+                                            UserDialog.ShowAlert(Constants.FAILED_TENSION_UPDATE);
                                         }
                                     }
                                     catch (Exception)
                                     {
-                                        UserDialog.ShowAlert("Failed to update Tension.");
+                                        UserDialog.ShowAlert(Constants.FAILED_TENSION_UPDATE);
                                     }
                                 }
                                 else
                                 {
-                                    UserDialog.ShowAlert("Failed to update Tension.");
+                                    UserDialog.ShowAlert(Constants.FAILED_TENSION_UPDATE);
                                 }
 
                                 // Reached on every server path (success, bad reply or exception),
@@ -386,12 +386,12 @@ namespace Briletia
                             }
                             else
                             {
-                                UserDialog.ShowAlert("Please enter Value in decimal format.");
+                                UserDialog.ShowAlert(Constants.VALUE_ERROR);
                             }
                         }
                         else
                         {
-                            UserDialog.ShowAlert("Please enter Quantity in decimal format.");
+                            UserDialog.ShowAlert(Constants.QUANTITY_ERROR);
                         }
                     }
                     else
@@ -438,7 +438,7 @@ namespace Briletia
 
             var result = await HttpBase.GetHttpResponse("getTensionDetailsByTenId", PostParameters);
 
-            if (!String.IsNullOrEmpty(result) && result != "Something wrong happened, please try again.")
+            if (!String.IsNullOrEmpty(result) && result != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -600,17 +600,17 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch (Exception)
                 {
-                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
             else
             {
-                UserDialog.ShowAlert("Something wrong happened, please try again.");
+                UserDialog.ShowAlert(Constants.ERROR_STRING);
             }
         }
 
@@ -634,7 +634,7 @@ namespace Briletia
         /// </summary>
         private async Task OnUpdateMessage(UpdateMessenger obj)
         {
-            if (obj.FromPage == "Add Smart Proposal" || obj.FromPage == "Smart Proposal")
+            if (obj.FromPage == Constants.ADD_PROPOSAL || obj.FromPage == Constants.SMART_PROPOSAL)
             {
                 UserDialog.ShowDialog(null);
 
@@ -850,7 +850,7 @@ namespace Briletia
 
                     var result1 = await HttpBase.GetHttpResponse("getTensionDetailsByTenId", PostParameters);
 
-                    if (!String.IsNullOrEmpty(result1) && result1 != "Something wrong happened, please try again.")
+                    if (!String.IsNullOrEmpty(result1) && result1 != Constants.ERROR_STRING)
                     {
                         try
                         {
@@ -1047,17 +1047,17 @@ namespace Briletia
                             }
                             else
                             {
-                                UserDialog.ShowAlert("Something wrong happened, please try again.");
+                                UserDialog.ShowAlert(Constants.ERROR_STRING);
                             }
                         }
                         catch (Exception)
                         {
-                            UserDialog.ShowAlert("Something wrong happened, please try again.");
+                            UserDialog.ShowAlert(Constants.ERROR_STRING);
                         }
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
 
                     // Sent again at the end of the background task so the view picks up the final

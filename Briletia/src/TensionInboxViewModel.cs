@@ -31,7 +31,7 @@ namespace Briletia
         {
             firstTimeLoad = true;
             firstTimeLoadCircle = true;
-            ViewTitle = "Tension Inbox";
+            ViewTitle = Constants.TENSION_INBOX;
 
             ListItemSource = new ObservableCollection<TensionTable>();
             FilterItemSource = new ObservableCollection<ListViewItem>();
@@ -50,8 +50,8 @@ namespace Briletia
             PostParameters.Add("Customer", "%");
             PostParameters.Add("Product", "%");
             PostParameters.Add("DateType", "0");
-            PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-            PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+            PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+            PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             PostParameters.Add("Search", "%");
 
             // The Group and Circle pickers carry selection commands, so changing them cascades
@@ -208,10 +208,10 @@ namespace Briletia
                 }
                 else if (item.CellType == CellTypes.DatePicker)
                 {
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
 
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Today.Date;
                 }
                 else
@@ -260,7 +260,7 @@ namespace Briletia
         {
             // Only messages from the details page cause a reload. Other messages keep the
             // subscription alive.
-            if (obj.FromPage == "Tension Details")
+            if (obj.FromPage == Constants.TENSION_DETAILS)
             {
                 UserDialog.ShowDialog();
                 try
@@ -353,7 +353,7 @@ namespace Briletia
                     DateRadioGroup.Items.Add(new DropDownTable() { Text = "Due Date", Value = 1 });
                     DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 
                     // A supplied fromDate sets only the display text, while Date stays unset.
                     // Without one, both show today minus 60 days. The submit reads Text, so the
@@ -367,7 +367,7 @@ namespace Briletia
                         FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
                     }
 
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 
                     // Works the same way as the from date. A supplied toDate string is passed
                     // through as typed, otherwise today is used.
@@ -426,7 +426,7 @@ namespace Briletia
 
                 // Dashboard entries pass owner, circle, group and dates but not a status, so the
                 // status stays the wildcard while the report endpoint is used.
-                if (fromPage == "Tension Secretary-Circle" || fromPage == "Tensions Owner Wise")
+                if (fromPage == Constants.TENSION_SEC_CIR || fromPage == Constants.TENSION_OWNER_WISE)
                 {
                     PostParameters["TensionOwner"] = tensionOwner;
                     PostParameters["FinalStatus"] = "%";
@@ -492,7 +492,7 @@ namespace Briletia
                     DateRadioGroup.Items.Add(new DropDownTable() { Text = "Due Date", Value = 1 });
                     DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
 
                     if (!string.IsNullOrEmpty(fromDate) && fromDate != "")
                     {
@@ -503,7 +503,7 @@ namespace Briletia
                         FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
                     }
 
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
 
                     if (!string.IsNullOrEmpty(toDate) && toDate != "")
                     {
@@ -559,7 +559,7 @@ namespace Briletia
             // An empty reply, or the service's own error text, leaves the current list untouched
             // and shows no alert. Only a reply that parses to null, or that fails to parse, shows
             // the alert.
-            if (!string.IsNullOrEmpty(resultData) && resultData != "Something wrong happened, please try again.")
+            if (!string.IsNullOrEmpty(resultData) && resultData != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -571,12 +571,12 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch (Exception ex)
                 {
-                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
         }

@@ -122,9 +122,9 @@ namespace Briletia
                 {
                     // Any date picker cell resets both pickers, so the two dates move together
                     // even though each picker cell hits this branch once.
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Today.Date;
                 }else{
                     // Everything else in the filter list is treated as a free-text cell and
@@ -178,7 +178,7 @@ namespace Briletia
 
             if (IsProposalStatistics)
             {
-                ViewTitle = "Proposal Resp Person";
+                ViewTitle = Constants.PROPOSAL_OWNER_WISE;
                 PostParameters = new Dictionary<string, string>();
                 // Proposal mode starts with the wildcard circle, while tension mode starts empty;
                 // both are overwritten below if any circles load.
@@ -188,19 +188,19 @@ namespace Briletia
                 PostParameters.Add("DateType", "0");
                 // The default range is the last 60 days in "dd MMM yyyy" form, matching the text
                 // the pickers show, e.g. a date 60 days back through today.
-                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-                PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+                PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             }
             else
             {
-                ViewTitle = "Tensions Owner Wise";
+                ViewTitle = Constants.TENSION_OWNER_WISE;
                 PostParameters = new Dictionary<string, string>();
                 TensionOwnerComboBox.Title = "Tension Owner";
                 PostParameters.Add("CircleId", "");
                 PostParameters.Add("FunctionalHead", "%");
                 PostParameters.Add("DateType", "0");
-                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-                PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+                PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             }
 
             // Runs off the UI thread; the progress dialog stays up until the first data load
@@ -239,9 +239,9 @@ namespace Briletia
                 // in the initial request.
                 DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-                FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                 FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
-                ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                 ToDateDatePicker.Date = DateTime.Today.Date;
 
                 // Only these six cells make up the filter form; the status and owner spinners are
@@ -366,7 +366,7 @@ namespace Briletia
                 url = "NllIs_Tensions_Memberwise_Data";
             }
             var content = await HttpBase.GetHttpResponse(url, postParameters, null);
-            if (!string.IsNullOrEmpty(content) && content != "Something wrong happened, please try again.")
+            if (!string.IsNullOrEmpty(content) && content != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -379,12 +379,12 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch (Exception e)
                 {
-                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
         }
@@ -486,11 +486,11 @@ namespace Briletia
             {
                 // Proposal mode passes only the selected circle or "%", while tension mode below
                 // passes the full comma list when "all" is chosen.
-                ShowViewModel<ProposalInboxViewModel>(new { fromPage = "Proposal Resp Person", tensionOwner = obj.Globalid, circleId = GetCircleForProp(), circleGid = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"), toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy") });
+                ShowViewModel<ProposalInboxViewModel>(new { fromPage = Constants.PROPOSAL_OWNER_WISE, tensionOwner = obj.Globalid, circleId = GetCircleForProp(), circleGid = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString(Constants.DATE_FORMAT), toDate = ToDateDatePicker.Date.ToString(Constants.DATE_FORMAT) });
             }
             else
             {
-                ShowViewModel<TensionInboxViewModel>(new { fromPage = "Tensions Owner Wise", tensionOwner = obj.Globalid, circleId = GetCircleValue(), circleGid = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"), toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy") });
+                ShowViewModel<TensionInboxViewModel>(new { fromPage = Constants.TENSION_OWNER_WISE, tensionOwner = obj.Globalid, circleId = GetCircleValue(), circleGid = GetGroupValue(), fromDate = FromDateDatePicker.Date.ToString(Constants.DATE_FORMAT), toDate = ToDateDatePicker.Date.ToString(Constants.DATE_FORMAT) });
             }
         }
 
@@ -498,7 +498,7 @@ namespace Briletia
         {
             // Only updates from the tension details page are handled; other messages leave the
             // subscription in place.
-            if (obj.FromPage == "Tension Details")
+            if (obj.FromPage == Constants.TENSION_DETAILS)
             {
                 UserDialog.ShowDialog(null);
                 try

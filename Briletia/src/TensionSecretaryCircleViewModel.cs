@@ -153,9 +153,9 @@ namespace Briletia
                 {
                     // Text and Date must be set together. Text is what goes to the service and to
                     // the inbox, while Date drives the picker.
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Today.Date;
                 }
                 else
@@ -173,7 +173,7 @@ namespace Briletia
             firstTimeLoadGroup = true;
             firstTimeLoadCircle = true;
 
-            ViewTitle = IsProposalStatistics ? "Proposal Secretary-Circle" : "Tension Secretary-Circle";
+            ViewTitle = IsProposalStatistics ? Constants.PROPOSAL_SEC_CIR : Constants.TENSION_SEC_CIR;
             IsProposalStatistics = false;
 
             ListItemSource = new ObservableCollection<SecretaryCircleTable>();
@@ -270,7 +270,7 @@ namespace Briletia
 
             if (IsProposalStatistics)
             {
-                ViewTitle = "Proposal Secretary-Circle";
+                ViewTitle = Constants.PROPOSAL_SEC_CIR;
                 PostParameters = new Dictionary<string, string>();
                 PostParameters.Add("CircleId", "%");
                 TensionOwnerComboBox.Title = "Responsibility";
@@ -278,20 +278,20 @@ namespace Briletia
                 // needs LoginResponseObj.Table to hold at least one row.
                 PostParameters.Add("AssignedTo", Constants.LoginResponseObj.Table[0].GLOBALID);
                 PostParameters.Add("DateType", "0");
-                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-                PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+                PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             }
             else
             {
-                ViewTitle = "Tension Secretary-Circle";
+                ViewTitle = Constants.TENSION_SEC_CIR;
                 PostParameters = new Dictionary<string, string>();
                 TensionOwnerComboBox.Title = "Tension Owner";
                 // This CircleId is only a placeholder. It is replaced below by the real circle
                 // list once the circles have loaded.
                 PostParameters.Add("CircleId", "1,2,3");
                 PostParameters.Add("DateType", "0");
-                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-                PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+                PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             }
 
             // Runs off the calling thread, so the filter cells are filled in the background. The
@@ -344,9 +344,9 @@ namespace Briletia
                     DateRadioGroup.Items.Add(new DropDownTable() { Text = "Due Date", Value = 1 });
                     DateRadioGroup.SelectedItem = DateRadioGroup.Items[0];
 
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Today.Date;
 
                     // This order is the order the filter rows are shown in. TensionOwnerComboBox
@@ -758,7 +758,7 @@ namespace Briletia
             {
                 ShowViewModel<ProposalInboxViewModel>(new
                 {
-                    fromPage = "Proposal Secretary-Circle",
+                    fromPage = Constants.PROPOSAL_SEC_CIR,
                     tensionOwner = "%",
                     circleId = obj.CirId,
                     circleGid = GetGroupValue(),
@@ -770,7 +770,7 @@ namespace Briletia
             {
                 ShowViewModel<TensionInboxViewModel>(new
                 {
-                    fromPage = "Tension Secretary-Circle",
+                    fromPage = Constants.TENSION_SEC_CIR,
                     tensionOwner = "%",
                     circleId = obj.CirId,
                     circleGid = GetGroupValue(),
@@ -786,7 +786,7 @@ namespace Briletia
         /// </summary>
         async Task OnUpdateMessage(UpdateMessenger obj)
         {
-            if (obj.FromPage == "Tension Details")
+            if (obj.FromPage == Constants.TENSION_DETAILS)
             {
                 UserDialog.ShowDialog(null);
 

@@ -117,7 +117,7 @@ namespace Briletia
 
             if (IsProposalStatistics)
             {
-                ViewTitle = "Proposal Analytics";
+                ViewTitle = Constants.PROPOSAL_STATISTICS;
                 PostParameters = new Dictionary<string, string>();
                 // Starts as "%". It is replaced with the list of circle ids once the circles have
                 // loaded.
@@ -129,19 +129,19 @@ namespace Briletia
                 PostParameters.Add("DateType", "0");
                 // Defaults to the last 60 days in "dd MMM yyyy" form. The pickers below are set to
                 // the same window so the first request and the shown filter agree.
-                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-                PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+                PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             }
             else
             {
-                ViewTitle = "Tension Analytics";
+                ViewTitle = Constants.TENSION_STATISTICS;
                 PostParameters = new Dictionary<string, string>();
                 TensionOwnerComboBox.Title = "Tension Owner";
                 PostParameters.Add("CircleId", "%");
 				PostParameters.Add("CircleTeam", Constants.LoginResponseObj.Table[0].GLOBALID);
 				PostParameters.Add("DateType", "0");
-                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString("dd MMM yyyy"));
-                PostParameters.Add("ToDate", DateTime.Now.Date.ToString("dd MMM yyyy"));
+                PostParameters.Add("FromDate", DateTime.Now.Date.AddDays(-60).ToString(Constants.DATE_FORMAT));
+                PostParameters.Add("ToDate", DateTime.Now.Date.ToString(Constants.DATE_FORMAT));
             }
 
             #region ADD FILTER DATA
@@ -186,11 +186,11 @@ namespace Briletia
 
                 #endregion
                 #region FromDate
-                FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                 FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
                 #endregion
                 #region toDate
-                ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                 ToDateDatePicker.Date = DateTime.Today.Date;
                 #endregion
                 // The view is bound to the collection, so the rows are added on the main thread.
@@ -283,9 +283,9 @@ namespace Briletia
                 else if (item.CellType == CellTypes.DatePicker)
                 {
                     // Reaching any date row resets both pickers to the default 60-day window.
-                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString("dd MMM yyyy");
+                    FromDateDatePicker.Text = DateTime.Today.Date.AddDays(-60).ToString(Constants.DATE_FORMAT);
                     FromDateDatePicker.Date = DateTime.Today.Date.AddDays(-60);
-                    ToDateDatePicker.Text = DateTime.Today.Date.ToString("dd MMM yyyy");
+                    ToDateDatePicker.Text = DateTime.Today.Date.ToString(Constants.DATE_FORMAT);
                     ToDateDatePicker.Date = DateTime.Today.Date;
 
                 }
@@ -465,7 +465,7 @@ namespace Briletia
             string json = await HttpBase.GetHttpResponse(postMappingName, postParameters);
             // This string matches the error text used by this screen's alerts. A body equal to it
             // is treated as a failure, not as JSON.
-            if (!string.IsNullOrEmpty(json) && json != "Something wrong happened, please try again.")
+            if (!string.IsNullOrEmpty(json) && json != Constants.ERROR_STRING)
             {
                 try
                 {
@@ -485,12 +485,12 @@ namespace Briletia
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Something wrong happened, please try again.");
+                        UserDialog.ShowAlert(Constants.ERROR_STRING);
                     }
                 }
                 catch (Exception)
                 {
-                    UserDialog.ShowAlert("Something wrong happened, please try again.");
+                    UserDialog.ShowAlert(Constants.ERROR_STRING);
                 }
             }
         }
@@ -520,7 +520,7 @@ namespace Briletia
             {
                 ShowViewModel<ProposalInboxViewModel>(new
                 {
-                    fromPage = "Proposal Analytics",
+                    fromPage = Constants.PROPOSAL_STATISTICS,
                     finalStatus = item.StatusId.ToString(),
                     tensionOwner = GetOwnerValue(TensionOwnerComboBox.Text),
                     circleId = GetCircleValue(),
@@ -533,13 +533,13 @@ namespace Briletia
             {
                 ShowViewModel<TensionInboxViewModel>(new
                 {
-                    fromPage = "Tension Analytics",
+                    fromPage = Constants.TENSION_STATISTICS,
                     finalStatus = item.StatusId.ToString(),
                     tensionOwner = GetOwnerValue(TensionOwnerComboBox.Text),
                     circleId = GetCircleValue(),
                     circleGid = GetGroupValue(),
-                    fromDate = FromDateDatePicker.Date.ToString("dd MMM yyyy"),
-                    toDate = ToDateDatePicker.Date.ToString("dd MMM yyyy")
+                    fromDate = FromDateDatePicker.Date.ToString(Constants.DATE_FORMAT),
+                    toDate = ToDateDatePicker.Date.ToString(Constants.DATE_FORMAT)
                 });
             }
         } 

@@ -18,7 +18,7 @@ namespace Briletia.Code.ViewModels
 
         public AddCommentsViewModel()
         {
-            ViewTitle = "Post Comment";
+            ViewTitle = Constants.CREATE_COMMENT;
             tensionID = Constants.Comments_TensionID;
             proposalID = Constants.Comments_ProposalID;
             proposalstatusID = Constants.Comments_ProposalStatusID;
@@ -78,9 +78,8 @@ namespace Briletia.Code.ViewModels
                 var httpResp = await HttpBase.GetHttpResponse("Nll_InsertProposalRemarks"
                    , posttens);
 
-                // This exact text is taken as the service's failure reply, so it must match what
-                // HttpBase returns.
-                if (!string.IsNullOrEmpty(httpResp) && httpResp != "Something wrong happened, please try again.")
+                // HttpBase returns ERROR_STRING when the call fails, so that text counts as failure.
+                if (!string.IsNullOrEmpty(httpResp) && httpResp != Constants.ERROR_STRING)
                 {
                     var newTenDeserialized = JsonConvert.DeserializeObject<NewTenReponse>(httpResp);
                     if (newTenDeserialized != null)
@@ -89,19 +88,19 @@ namespace Briletia.Code.ViewModels
                         // succeeds.
                         ShowViewModel<AddCommentsViewModel>(new { pop = "pop" });
                         UserDialog.ShowAlert("Comment posted successfully");
-                        var updateMessenger = new UpdateMessenger(this, "Post Comment");
+                        var updateMessenger = new UpdateMessenger(this, Constants.CREATE_COMMENT);
                         // Other screens listening for UpdateMessenger refresh when they get this
                         // message.
                         Mvx.Resolve<IMvxMessenger>().Publish(updateMessenger);
                     }
                     else
                     {
-                        UserDialog.ShowAlert("Failed to create Comment.");
+                        UserDialog.ShowAlert(Constants.FAILED_NEW_COMMENT);
                     }
                 }
                 else
                 {
-                    UserDialog.ShowAlert("Failed to create Comment.");
+                    UserDialog.ShowAlert(Constants.FAILED_NEW_COMMENT);
                 }
 
                 UserDialog.HideDialog();
@@ -110,7 +109,7 @@ namespace Briletia.Code.ViewModels
             {
                 string m = ex.Message.ToString();
                 UserDialog.HideDialog();
-                UserDialog.ShowAlert("Failed to create Comment.");
+                UserDialog.ShowAlert(Constants.FAILED_NEW_COMMENT);
             }
         }
     }
