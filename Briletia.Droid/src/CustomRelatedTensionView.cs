@@ -45,11 +45,10 @@ namespace Briletia.Droid
             // The view model is cast to SideMenuViewModel and then used without a null check, so a
             // view model of any other type throws further down.
             currentVM = ViewModel as SideMenuViewModel;
-            var vm = ViewModel as SideMenuViewModel;
             var msgs = ignore.FindViewById<MvvmCross.Binding.Droid.Views.MvxListView>(Resource.Id.menuListView);
             // The adapter receives the very list object held in HomeScreenMenuItems, while
             // MenuAdapter reads rows by position from its bound items.
-            adapter = new MenuAdapter(Activity, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext, vm.HomeScreenMenuItems);
+            adapter = new MenuAdapter(Activity, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext, currentVM.HomeScreenMenuItems);
             msgs.Adapter = adapter;
             ImageView imageView = ignore.FindViewById<ImageView>(Resource.Id.iv_profile_image);
             // Glide loads UserImageUrl asynchronously and applies a circle crop before placing the
@@ -57,7 +56,7 @@ namespace Briletia.Droid
             Glide.With(Activity).Load(currentVM.UserImageUrl).Apply(Com.Bumptech.Glide.Request.RequestOptions.CircleCropTransform()).Into(imageView);
             // Subscribing here lets a later change to HomeScreenMenuItems redraw the rows through
             // the PropertyChanged handler below.
-            vm.PropertyChanged += PropertyChanged;
+            currentVM.PropertyChanged += PropertyChanged;
             return ignore;
         }
 
@@ -103,9 +102,7 @@ namespace Briletia.Droid
             // The row is looked up among the base adapter's own items, which follow the bound
             // HomeScreenMenuItems; an entry that is not a MenuViewItem leaves item null, and the
             // next line then throws.
-            var customerObject = GetRawItem(position);
-
-            var item = customerObject as MenuViewItem;
+            var item = GetRawItem(position) as MenuViewItem;
             if (item.ShowAsHighlated)
             {
                 drop.SetTextColor(Android.Graphics.Color.ParseColor(ColorCodes.DARK_BLUE_COLOR));
@@ -121,8 +118,7 @@ namespace Briletia.Droid
         protected override View GetBindableView(View convertView, object dataContext, int templateId)
         {
             // Every row uses cv_navigation_item, whatever templateId is passed in.
-            int templateId1 = Resource.Layout.cv_navigation_item;
-            return base.GetBindableView(convertView, dataContext, templateId1);
+            return base.GetBindableView(convertView, dataContext, Resource.Layout.cv_navigation_item);
         }
     }
 

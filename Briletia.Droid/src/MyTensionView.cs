@@ -60,7 +60,6 @@ namespace Briletia.Droid
             // Starting from an empty menu avoids duplicate entries when the menu is rebuilt.
             menu.Clear();
             inflater.Inflate(Resource.Menu.homemenu, menu);
-            IMenuItem filterMenu = menu.FindItem(Resource.Id.action_home_filter);
             base.OnCreateOptionsMenu(menu, inflater);
         }
 

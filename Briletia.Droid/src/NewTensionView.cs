@@ -98,9 +98,7 @@ namespace Briletia.Droid
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var itemview = base.GetView(position, convertView, parent);
-            return itemview;
-
+            return base.GetView(position, convertView, parent);
         }
 
         protected override View GetBindableView(View convertView, object dataContext, int templateId)

@@ -60,7 +60,6 @@ namespace Briletia.Droid
             // homemenu.
             menu.Clear();
             inflater.Inflate(Resource.Menu.homemenu, menu);
-            IMenuItem filterMenu = menu.FindItem(Resource.Id.action_home_filter);
             base.OnCreateOptionsMenu(menu, inflater);
         }
 

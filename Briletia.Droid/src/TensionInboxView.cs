@@ -63,7 +63,6 @@ namespace Briletia.Droid
             // homemenu's entries show.
             menu.Clear();
             inflater.Inflate(Resource.Menu.homemenu, menu);
-            IMenuItem filterMenu = menu.FindItem(Resource.Id.action_home_filter);
             base.OnCreateOptionsMenu(menu, inflater);
         }
 

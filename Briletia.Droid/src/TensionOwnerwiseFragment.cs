@@ -49,7 +49,6 @@ namespace Briletia.Droid{
 			// Clear first so items from the activity or an earlier inflate are not duplicated.
 			menu.Clear();
 			inflater.Inflate(Resource.Menu.menu_filter_bubble, menu);
-			var item = menu.FindItem(Resource.Id.menuFilter_filter);
 			base.OnCreateOptionsMenu(menu, inflater);
 		}
 

@@ -50,7 +50,6 @@ namespace Briletia.Droid{
 			// Clearing avoids duplicate filter items when the menu is rebuilt after invalidation.
 			menu.Clear();
 			inflater.Inflate(Resource.Menu.menu_filter_bubble, menu);
-			var item = menu.FindItem(Resource.Id.menuFilter_filter);
 			base.OnCreateOptionsMenu(menu, inflater);
 		}
 

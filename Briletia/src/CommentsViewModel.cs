@@ -134,9 +134,8 @@ namespace Briletia
                     Constants.ANALYTICS_TITLE = Constants.CREATE_COMMENT;
                     ShowViewModel<NewSuggestionViewModel>();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ex.Message.ToString();
                 }
             }
         }
@@ -206,9 +205,8 @@ namespace Briletia
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 UserDialog.ShowAlert(Constants.ERROR_STRING);
             }
         

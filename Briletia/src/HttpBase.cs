@@ -46,8 +46,7 @@ namespace Briletia
             var httpRequest = new HttpRequestMessage(httpMethod, baseUrl);
             var nativeHandler = new NativeMessageHandler();
             nativeHandler.DisableCaching = true;
-			HttpClient client = null;
-			using (client = new HttpClient ()) {
+			using (HttpClient client = new HttpClient ()) {
 
 				client.BaseAddress = new Uri(baseUrl);
 				// Each request is given 30 seconds.
@@ -104,11 +103,7 @@ namespace Briletia
 					//fatal error happened
 					result = Constants.ERROR_STRING;
 				}
-
-
-				mResponse = null;
 			}
-			client = null;
 
             return result;
         }

@@ -346,17 +346,11 @@ namespace Briletia
                 // were.
                 if (roleID == "100")
                 {
-                    var opco = CircleComboBox;
-
-                    opco.Items = await HttpBase.GetCircles(roleID, "%", "%", item.Text == "-1" ? "%" : item.Text, false);
-                    opco = null;
+                    CircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", item.Text == "-1" ? "%" : item.Text, false);
                 }
                 else if (roleID == "101" || roleID == "104")
                 {
-                    var opco = CircleComboBox;
-
-                    opco.Items = await HttpBase.GetCircles(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", item.Text == "-1" ? "%" : item.Text, false);
-                    opco = null;
+                    CircleComboBox.Items = await HttpBase.GetCircles(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", item.Text == "-1" ? "%" : item.Text, false);
                 }
 
                 // After a reload the first circle is always selected, if the list is non-empty.
@@ -394,10 +388,7 @@ namespace Briletia
 
             if (item != null && item.Text != "-1")
             {
-                var opco = ResposibleComboBox;
-
-                opco.Items = await HttpBase.GetOwners(roleID, "%", item.Text == "-1" ? "%" : item.Text, "%", false);
-                opco = null;
+                ResposibleComboBox.Items = await HttpBase.GetOwners(roleID, "%", item.Text == "-1" ? "%" : item.Text, "%", false);
             }
             else
             {

@@ -179,9 +179,7 @@ namespace Briletia
             UserDialog.ShowAlert (Constants.FAILED_NEW_COMMENT);
           }
           UserDialog.HideDialog ();
-        } catch (Exception ex) {
-
-          ex.Message.ToString ();
+        } catch (Exception) {
           UserDialog.HideDialog ();
           UserDialog.ShowAlert (Constants.FAILED_NEW_COMMENT);
         }
@@ -226,8 +224,7 @@ namespace Briletia
             UserDialog.ShowAlert (Constants.FAILED_NEW_SUGGESTION);
           }
           UserDialog.HideDialog ();
-        } catch (Exception ex) {
-          ex.Message.ToString ();
+        } catch (Exception) {
           UserDialog.HideDialog ();
           UserDialog.ShowAlert (Constants.FAILED_NEW_SUGGESTION);
         }

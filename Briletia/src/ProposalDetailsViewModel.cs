@@ -46,12 +46,9 @@ namespace Briletia
             // taken.
             if (item != null && item.Text != "-1")
             {
-                ListViewItem currentControl;
-                currentControl = ProposalAssignToComboBox;
                 // The owners are filtered by the chosen circle and by the group currently
                 // selected, so changing the group first narrows this list.
-                currentControl.Items = await HttpBase.GetOwners(roleID, "%", item.Text == "-1" ? "%" : item.Text, GetGroupValue());
-                currentControl = null;
+                ProposalAssignToComboBox.Items = await HttpBase.GetOwners(roleID, "%", item.Text == "-1" ? "%" : item.Text, GetGroupValue());
                 if (ProposalAssignToComboBox.Items != null && ProposalAssignToComboBox.Items.Count > 0)
                     ProposalAssignToComboBox.SelectedItem = ProposalAssignToComboBox.Items[0];
             }
@@ -99,19 +96,13 @@ namespace Briletia
             // is unchanged, but the first item is still selected.
             if (roleID == "100")
             {
-                ListViewItem currentControl;
-                currentControl = ProposalCircleComboBox;
                 // The group choice goes in the last filter position. "-1" means any group and
                 // becomes "%".
-                currentControl.Items = await HttpBase.GetCircles(roleID, "%", "%", item.Text == "-1" ? "%" : item.Text);
-                currentControl = null;
+                ProposalCircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", item.Text == "-1" ? "%" : item.Text);
             }
             else if (roleID == "101" || roleID == "103")
             {
-                ListViewItem currentControl;
-                currentControl = ProposalCircleComboBox;
-                currentControl.Items = await HttpBase.GetCircles(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", item.Text == "-1" ? "%" : item.Text);
-                currentControl = null;
+                ProposalCircleComboBox.Items = await HttpBase.GetCircles(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", item.Text == "-1" ? "%" : item.Text);
             }
 
             if (ProposalCircleComboBox.Items != null && ProposalCircleComboBox.Items.Count > 0)
@@ -451,74 +442,45 @@ namespace Briletia
 
                             //Start: tension Ownership
 
-                            ListViewItem currentControl;
                             // All three role branches currently make the same calls. A role
                             // outside 100 to 106 loads no circle, group or owner list, and those
                             // combos keep whatever Items they already had, which may be null.
                             if (roleID == "100")
                             {
-                                currentControl = ProposalCircleComboBox;
-                                currentControl.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
-                                currentControl = null;
-                                currentControl = ProposalGroupComboBox;
-                                currentControl.Items = await HttpBase.GetGroups(roleID, "%");
-                                currentControl = null;
+                                ProposalCircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
+                                ProposalGroupComboBox.Items = await HttpBase.GetGroups(roleID, "%");
 
-                                currentControl = ProposalAssignToComboBox;
-                                currentControl.Items = await HttpBase.GetOwners(roleID, "%", circleID.ToString(), "%");
-                                currentControl = null;
+                                ProposalAssignToComboBox.Items = await HttpBase.GetOwners(roleID, "%", circleID.ToString(), "%");
 
                             }
                             if (roleID == "101" || roleID == "103")
                             {
-                                currentControl = ProposalCircleComboBox;
-                                currentControl.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
-                                currentControl = null;
+                                ProposalCircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
 
-                                currentControl = ProposalGroupComboBox;
-                                currentControl.Items = await HttpBase.GetGroups(roleID, "%");
-                                currentControl = null;
+                                ProposalGroupComboBox.Items = await HttpBase.GetGroups(roleID, "%");
 
-                                currentControl = ProposalAssignToComboBox;
-                                currentControl.Items = await HttpBase.GetOwners(roleID, "%", circleID.ToString(), "%");
-                                currentControl = null;
+                                ProposalAssignToComboBox.Items = await HttpBase.GetOwners(roleID, "%", circleID.ToString(), "%");
                             }
                             if (roleID == "102" || roleID == "105" || roleID == "104" || roleID == "106")
                             {
-                                currentControl = ProposalCircleComboBox;
-                                currentControl.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
-                                currentControl = null;
+                                ProposalCircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
 
-                                currentControl = ProposalGroupComboBox;
-                                currentControl.Items = await HttpBase.GetGroups(roleID, "%");
-                                currentControl = null;
+                                ProposalGroupComboBox.Items = await HttpBase.GetGroups(roleID, "%");
 
-                                currentControl = ProposalAssignToComboBox;
-                                currentControl.Items = await HttpBase.GetOwners(roleID, "%", circleID.ToString(), "%");
-                                currentControl = null;
+                                ProposalAssignToComboBox.Items = await HttpBase.GetOwners(roleID, "%", circleID.ToString(), "%");
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            var temp = ex.Message.ToString();
                         }
 
-                        ListViewItem currentControl1;
-                        currentControl1 = CustomerComboBox;
-                        currentControl1.Items = await HttpBase.GetCustomers();
-                        currentControl1 = null;
+                        CustomerComboBox.Items = await HttpBase.GetCustomers();
 
-                        currentControl1 = ProductComboBox;
-                        currentControl1.Items = await HttpBase.GetProducts();
-                        currentControl1 = null;
+                        ProductComboBox.Items = await HttpBase.GetProducts();
 
-                        currentControl1 = UOMComboBox;
-                        currentControl1.Items = await HttpBase.GetLibrary("UOM");
-                        currentControl1 = null;
+                        UOMComboBox.Items = await HttpBase.GetLibrary("UOM");
 
-                        currentControl1 = ProposalStatusComboBox;
-                        currentControl1.Items = await HttpBase.GetLibrary("TensionStatus");
-                        currentControl1 = null;
+                        ProposalStatusComboBox.Items = await HttpBase.GetLibrary("TensionStatus");
 
                         string _strResult = await HttpBase.GetHttpResponse("getProposalDetailsByProposalId", PostParameters, null);
                         // The service returns this exact text on failure instead of an error
@@ -551,9 +513,8 @@ namespace Briletia
                                         CircleComboBox.SelectedItem = CircleComboBox.Items.FirstOrDefault(o => o.Text == currentTension.TensionCircle);
 
                                     }
-                                    catch (Exception ex)
+                                    catch (Exception)
                                     {
-                                        var temp = ex.Message.ToString();
                                     }
 
                                     CustomerComboBox.SelectedItem = CustomerComboBox.Items.FirstOrDefault(o => o.Text == currentTension.Customer);
@@ -588,9 +549,8 @@ namespace Briletia
                                         GroupComboBox.SelectedItem = GroupComboBox.Items.FirstOrDefault(o => o.Text == currentTension.CircleGroup);
 
                                     }
-                                    catch (Exception ex)
+                                    catch (Exception)
                                     {
-                                        var temp = ex.Message.ToString();
                                     }
                                     InvokeOnMainThread(() =>
                                     {

@@ -775,86 +775,58 @@ namespace Briletia
 
                     // The role depends on the first login row's GLOBALID together with this circle
                     // and tension. Every list filter and edit rule below depends on this role.
-                    var result = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, circleID, tensionID, "");
-
-                    roleID = result;
+                    roleID = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, circleID, tensionID, "");
 
                     // The lists are loaded before the tension details so that the saved group,
                     // circle, owner and status can be matched against them. A role outside the
                     // listed codes loads no group, circle or owner list.
                     if (roleID == "100")
                     {
-                        var groupItem = GroupComboBox as ListViewItem;
-
-                        groupItem.Items = await HttpBase.GetGroups(roleID, "%", false);
-
-                        var circleItem = CircleComboBox as ListViewItem;
+                        GroupComboBox.Items = await HttpBase.GetGroups(roleID, "%", false);
 
                         // Role 100 sees circles without a user filter ("%" is the wildcard). Roles
                         // 101 and 104 are limited to circles tied to their GLOBALID. Roles 102,
                         // 105 and 106 are limited to this tension's circle.
-                        circleItem.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
-
-                        var tensionOwnerItem = TensionOwnerComboBox as ListViewItem;
+                        CircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
 
                         // The owner list is filtered by the circle passed in, not by the circle
                         // the user may pick later.
-                        tensionOwnerItem.Items = await HttpBase.GetOwners(roleID, "%", circleid, "%");
+                        TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, "%", circleid, "%");
                     }
 
                     if (roleID == "101" || roleID == "104")
                     {
-                        var groupItem = GroupComboBox as ListViewItem;
+                        GroupComboBox.Items = await HttpBase.GetGroups(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, false);
 
-                        groupItem.Items = await HttpBase.GetGroups(roleID, (Constants.LoginResponseObj.Table[0].GLOBALID).ToString(), false);
+                        CircleComboBox.Items = await HttpBase.GetCircles(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%");
 
-                        var circleItem = CircleComboBox as ListViewItem;
-
-                        circleItem.Items = await HttpBase.GetCircles(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%");
-
-                        var tensionOwnerItem = TensionOwnerComboBox as ListViewItem;
-
-                        tensionOwnerItem.Items = await HttpBase.GetOwners(roleID, "%", circleid, "%");
+                        TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, "%", circleid, "%");
                     }
 
                     if (roleID == "102" || roleID == "105" || roleID == "106")
                     {
-                        var groupItem = GroupComboBox as ListViewItem;
+                        GroupComboBox.Items = await HttpBase.GetGroups(roleID, "%", false);
 
-                        groupItem.Items = await HttpBase.GetGroups(roleID, "%", false);
+                        CircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", circleid, "%");
 
-                        var circleItem = CircleComboBox as ListViewItem;
-
-                        circleItem.Items = await HttpBase.GetCircles(roleID, "%", circleid, "%");
-
-                        var tensionOwnerItem = TensionOwnerComboBox as ListViewItem;
-
-                        tensionOwnerItem.Items = await HttpBase.GetOwners(roleID, "%", circleid, "%");
+                        TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, "%", circleid, "%");
                     }
 
-                    var customerItem = CustomerComboBox as ListViewItem;
+                    CustomerComboBox.Items = await HttpBase.GetCustomers(false);
 
-                    customerItem.Items = await HttpBase.GetCustomers(false);
+                    ProductComboBox.Items = await HttpBase.GetProducts(false);
 
-                    var productItem = ProductComboBox as ListViewItem;
+                    UOMComboBox.Items = await HttpBase.GetLibrary("UOM", false);
 
-                    productItem.Items = await HttpBase.GetProducts(false);
+                    StatusTextBox.Items = await HttpBase.GetLibrary("TensionStatus", false);
 
-                    var uomItem = UOMComboBox as ListViewItem;
+                    var result = await HttpBase.GetHttpResponse("getTensionDetailsByTenId", PostParameters);
 
-                    uomItem.Items = await HttpBase.GetLibrary("UOM", false);
-
-                    var statusItem = StatusTextBox as ListViewItem;
-
-                    statusItem.Items = await HttpBase.GetLibrary("TensionStatus", false);
-
-                    var result1 = await HttpBase.GetHttpResponse("getTensionDetailsByTenId", PostParameters);
-
-                    if (!String.IsNullOrEmpty(result1) && result1 != Constants.ERROR_STRING)
+                    if (!String.IsNullOrEmpty(result) && result != Constants.ERROR_STRING)
                     {
                         try
                         {
-                            var tensiondetailsresult = JsonConvert.DeserializeObject<TensionDetailsResponse>(result1);
+                            var tensiondetailsresult = JsonConvert.DeserializeObject<TensionDetailsResponse>(result);
 
                             if (tensiondetailsresult != null)
                             {

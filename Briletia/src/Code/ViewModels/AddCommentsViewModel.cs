@@ -105,9 +105,8 @@ namespace Briletia.Code.ViewModels
 
                 UserDialog.HideDialog();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string m = ex.Message.ToString();
                 UserDialog.HideDialog();
                 UserDialog.ShowAlert(Constants.FAILED_NEW_COMMENT);
             }
