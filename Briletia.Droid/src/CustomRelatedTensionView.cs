@@ -41,23 +41,23 @@ namespace Briletia.Droid
             base.OnCreateView(inflater, container, savedInstanceState);
             // Inflating with a null root makes the layout's own root the fragment view, and that
             // view is what OnCreateView returns.
-            var ignore = this.BindingInflate(Resource.Layout.frm_side_menu, null);
+            var view = this.BindingInflate(Resource.Layout.frm_side_menu, null);
             // The view model is cast to SideMenuViewModel and then used without a null check, so a
             // view model of any other type throws further down.
             currentVM = ViewModel as SideMenuViewModel;
-            var msgs = ignore.FindViewById<MvvmCross.Binding.Droid.Views.MvxListView>(Resource.Id.menuListView);
+            var menuListView = view.FindViewById<MvvmCross.Binding.Droid.Views.MvxListView>(Resource.Id.menuListView);
             // The adapter receives the very list object held in HomeScreenMenuItems, while
             // MenuAdapter reads rows by position from its bound items.
             adapter = new MenuAdapter(Activity, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext, currentVM.HomeScreenMenuItems);
-            msgs.Adapter = adapter;
-            ImageView imageView = ignore.FindViewById<ImageView>(Resource.Id.iv_profile_image);
+            menuListView.Adapter = adapter;
+            ImageView imageView = view.FindViewById<ImageView>(Resource.Id.iv_profile_image);
             // Glide loads UserImageUrl asynchronously and applies a circle crop before placing the
             // picture in the profile image view.
             Glide.With(Activity).Load(currentVM.UserImageUrl).Apply(Com.Bumptech.Glide.Request.RequestOptions.CircleCropTransform()).Into(imageView);
             // Subscribing here lets a later change to HomeScreenMenuItems redraw the rows through
             // the PropertyChanged handler below.
             currentVM.PropertyChanged += PropertyChanged;
-            return ignore;
+            return view;
         }
 
         public override void OnDestroyView()
@@ -98,18 +98,18 @@ namespace Briletia.Droid
         {
             var itemview = base.GetView(position, convertView, parent);
 
-            var drop = itemview.FindViewById<TextView>(Resource.Id.tv_tension_name);
+            var title = itemview.FindViewById<TextView>(Resource.Id.tv_tension_name);
             // The row is looked up among the base adapter's own items, which follow the bound
             // HomeScreenMenuItems; an entry that is not a MenuViewItem leaves item null, and the
             // next line then throws.
             var item = GetRawItem(position) as MenuViewItem;
             if (item.ShowAsHighlated)
             {
-                drop.SetTextColor(Android.Graphics.Color.ParseColor(ColorCodes.DARK_BLUE_COLOR));
+                title.SetTextColor(Android.Graphics.Color.ParseColor(ColorCodes.DARK_BLUE_COLOR));
             }
             else
             {
-                drop.SetTextColor(Android.Graphics.Color.ParseColor(ColorCodes.DARK_BLUE_COLOR));
+                title.SetTextColor(Android.Graphics.Color.ParseColor(ColorCodes.DARK_BLUE_COLOR));
             }
 
             return itemview;

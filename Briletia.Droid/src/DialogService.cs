@@ -28,12 +28,12 @@ namespace Briletia.Droid
         /// <summary>
         /// An empty second item is left off the sheet.
         /// </summary>
-        public void ShowActionSheetAlert(string title, string cancelstr, string item1, string item2, Action item1Clicked = null, Action item2Clikced = null)
+        public void ShowActionSheetAlert(string title, string cancelstr, string item1, string item2, Action item1Clicked = null, Action item2Clicked = null)
         {
             var config = new ActionSheetConfig().SetTitle(title).SetCancel(cancelstr).Add(item1, item1Clicked);
             if (!string.IsNullOrEmpty(item2))
             {
-                config.Add(item2, item2Clikced);
+                config.Add(item2, item2Clicked);
             }
             UserDialogs.Instance.ActionSheet(config);
         }

@@ -144,8 +144,8 @@ namespace Briletia.Droid
             // set to the row item on every call so that a reused view points at the current item.
             if (listItem.CellType == CellTypes.Date || listItem.CellType == CellTypes.EditText)
             {
-                var temnameview = cachedView.FindViewById<AcCustomDateTextView>(Resource.Id.custdateview);
-                temnameview.DataContext = listItem;
+                var textView = cachedView.FindViewById<AcCustomDateTextView>(Resource.Id.custdateview);
+                textView.DataContext = listItem;
             }
             return cachedView;
         }

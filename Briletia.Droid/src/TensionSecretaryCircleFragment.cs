@@ -15,7 +15,7 @@ namespace Briletia.Droid{
     /// </summary>
     public class TensionSecretaryCircleFragment:MvxFragment{
         private View view;
-        private TensionSecretaryCircleViewModel tensionSercretaryCircleViewModel;
+        private TensionSecretaryCircleViewModel tensionSecretaryCircleViewModel;
 		private MvxListView mListView;
         private BaseActivity activity;
         private CustomEditAdapter mAdapter;
@@ -32,15 +32,15 @@ namespace Briletia.Droid{
 			view = this.BindingInflate(Resource.Layout.fragment_tension_secretary_circle, null);
             // If ViewModel is not a TensionSecretaryCircleViewModel, this is null and the title
             // call below throws.
-            tensionSercretaryCircleViewModel = ViewModel as TensionSecretaryCircleViewModel;
+            tensionSecretaryCircleViewModel = ViewModel as TensionSecretaryCircleViewModel;
             activity = (BaseActivity)Activity;
             activity.SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             activity.SupportActionBar.SetDisplayShowHomeEnabled(true);
-            activity.UpdateTitle(tensionSercretaryCircleViewModel.ViewTitle);
+            activity.UpdateTitle(tensionSecretaryCircleViewModel.ViewTitle);
 			mListView = view.FindViewById<MvxListView>(Resource.Id.typeSelectListView);
             // The adapter reads FilterItemSource from the view model, so it must be created after
             // the lookup above.
-            mAdapter = new CustomEditAdapter(Activity, BindingContext as IMvxAndroidBindingContext,tensionSercretaryCircleViewModel, tensionSercretaryCircleViewModel.FilterItemSource);
+            mAdapter = new CustomEditAdapter(Activity, BindingContext as IMvxAndroidBindingContext,tensionSecretaryCircleViewModel, tensionSecretaryCircleViewModel.FilterItemSource);
 			mListView.Adapter = mAdapter;
             mListView.ItemsCanFocus = true;
 			return view;
@@ -58,7 +58,7 @@ namespace Briletia.Droid{
 			var itemId = item.ItemId;
 			if (itemId == Resource.Id.menuFilter_filter)
 			{
-				tensionSercretaryCircleViewModel.FilterBtnCommand.Execute();
+				tensionSecretaryCircleViewModel.FilterBtnCommand.Execute();
                 // Rebuilds the menu through OnCreateOptionsMenu after the filter command changes
                 // state.
                 activity.SupportInvalidateOptionsMenu();

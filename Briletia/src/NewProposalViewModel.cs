@@ -253,8 +253,8 @@ namespace Briletia
 
                             // Subscribers can tell which screen caused the update by the "Add
                             // Smart Proposal" tag.
-                            var updateMessanger = new UpdateMessenger(this, Constants.ADD_PROPOSAL);
-                            Mvx.Resolve<IMvxMessenger>().Publish(updateMessanger);
+                            var updateMessenger = new UpdateMessenger(this, Constants.ADD_PROPOSAL);
+                            Mvx.Resolve<IMvxMessenger>().Publish(updateMessenger);
                         }
                         else
                         {

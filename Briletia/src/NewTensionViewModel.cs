@@ -262,25 +262,25 @@ namespace Briletia
             }
             else
             {
-                var x = new Dictionary<string, string>();
-                x.Add("TensionType", GetValue(TensionTypeComboBox.Text));
-                x.Add("TensionName", GetValue(TensionNameTextBox.Text));
-                x.Add("CircleId", GetValue(CircleComboBox.Text));
+                var postParameters = new Dictionary<string, string>();
+                postParameters.Add("TensionType", GetValue(TensionTypeComboBox.Text));
+                postParameters.Add("TensionName", GetValue(TensionNameTextBox.Text));
+                postParameters.Add("CircleId", GetValue(CircleComboBox.Text));
                 // The owner picked in the form is sent as owner and the logged-in user as creator.
-                x.Add("TensionOwner", GetOwnerValue(TensionOwnerComboBox.Text));
+                postParameters.Add("TensionOwner", GetOwnerValue(TensionOwnerComboBox.Text));
                 // An empty draft proposal is sent as "", not as "0" the way GetValue would send
                 // it.
-                x.Add("TensionDraftProposal", DraftProposalTextBox.Text == null ? "" : DraftProposalTextBox.Text);
-                x.Add("CreatedBy", GetValue(Constants.LoginResponseObj.Table[0].GLOBALID));
-                x.Add("Quantity", GetValue(QuantityTextBox.Text));
-                x.Add("UOM", GetValue(UOMComboBox.Text));
-                x.Add("Value", GetValue(ValueinLacTextBox.Text));
-                x.Add("Customer", GetValue(CustomerComboBox.Text));
-                x.Add("Product", GetValue(ProductComboBox.Text));
-                x.Add("TensionDueDate", GetValue(DueDateDatePicker.Text));
+                postParameters.Add("TensionDraftProposal", DraftProposalTextBox.Text == null ? "" : DraftProposalTextBox.Text);
+                postParameters.Add("CreatedBy", GetValue(Constants.LoginResponseObj.Table[0].GLOBALID));
+                postParameters.Add("Quantity", GetValue(QuantityTextBox.Text));
+                postParameters.Add("UOM", GetValue(UOMComboBox.Text));
+                postParameters.Add("Value", GetValue(ValueinLacTextBox.Text));
+                postParameters.Add("Customer", GetValue(CustomerComboBox.Text));
+                postParameters.Add("Product", GetValue(ProductComboBox.Text));
+                postParameters.Add("TensionDueDate", GetValue(DueDateDatePicker.Text));
                 
                 UserDialog.ShowDialog();
-                var response = await HttpBase.GetHttpResponse("InsertNewTension", x);
+                var response = await HttpBase.GetHttpResponse("InsertNewTension", postParameters);
                 // This text is compared exactly, so a failure reply worded any other way goes on
                 // to the JSON parse and ends in the catch or null branch.
                 if (!string.IsNullOrEmpty(response) && response != Constants.ERROR_STRING)
@@ -420,17 +420,17 @@ namespace Briletia
             if (!firstTimeLoad)
             {
                 UserDialog.ShowDialog();
-                var x = "%";
+                var groupId = "%";
                 // When the group list has entries the selected group's Value goes into the owner
                 // filter as text, for example 7 becomes "7"; otherwise "%" leaves groups
                 // unfiltered.
                 if (GroupComboBox.Items != null && GroupComboBox.Items.Count > 0)
                 {
-                    x = GroupComboBox.SelectedItem.Value + "";
+                    groupId = GroupComboBox.SelectedItem.Value + "";
                 }
                 // Here the circle goes in the first filter slot and the group in the second, while
                 // the group handler sends "%" first and the group second.
-                TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, item.Text == "-1" ? "%" : item.Text, x);
+                TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, item.Text == "-1" ? "%" : item.Text, groupId);
                 if (TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count > 1)
                 {
                     TensionOwnerComboBox.SelectedItem = TensionOwnerComboBox.Items[1];

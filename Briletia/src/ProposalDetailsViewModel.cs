@@ -66,13 +66,13 @@ namespace Briletia
         /// </summary>
         private string GetGroupValue()
         {
-            string t = "%";
+            string groupId = "%";
             if (ProposalGroupComboBox.SelectedItem != null)
             {
                 if (ProposalGroupComboBox.SelectedItem.Value != -1)
-                    t = ProposalGroupComboBox.SelectedItem.Value.ToString();
+                    groupId = ProposalGroupComboBox.SelectedItem.Value.ToString();
             }
-            return t;
+            return groupId;
         }
 
         public IMvxCommand GrpListSelectionCommand
@@ -522,13 +522,13 @@ namespace Briletia
 
                                     QuantityTextBox.Text = currentTension.Quantity;
 
-                                    var t = UOMComboBox.Items.FirstOrDefault(o => o.Value.ToString() == currentTension.UOM);
+                                    var uomItem = UOMComboBox.Items.FirstOrDefault(o => o.Value.ToString() == currentTension.UOM);
                                     // Falls back to the first UOM when the record's UOM matches no
                                     // Value. This throws if the UOM list is empty.
-                                    if (t == null)
-                                        t = UOMComboBox.Items[0];
+                                    if (uomItem == null)
+                                        uomItem = UOMComboBox.Items[0];
 
-                                    UOMComboBox.SelectedItem = t;
+                                    UOMComboBox.SelectedItem = uomItem;
                                     ValueinLacTextBox.Text = currentTension.Value;
                                     DraftProposalTextBox.Text = currentTension.DraftProposal;    //Draft Proposal
                                     TensionDuedateDatePicker.Text = currentTension.TensionDuedate;
@@ -629,10 +629,10 @@ namespace Briletia
                                             // because the _Prop list was copied from it a few
                                             // lines earlier. Both lines throw if the UOM library
                                             // came back empty.
-                                            var t1 = UOMComboBox_Prop.Items.FirstOrDefault(o => o.Value.ToString() == currentProposal.UOM);
-                                            if (t1 == null)
-                                                t1 = UOMComboBox.Items[0];
-                                            UOMComboBox_Prop.SelectedItem = t1;
+                                            var proposalUomItem = UOMComboBox_Prop.Items.FirstOrDefault(o => o.Value.ToString() == currentProposal.UOM);
+                                            if (proposalUomItem == null)
+                                                proposalUomItem = UOMComboBox.Items[0];
+                                            UOMComboBox_Prop.SelectedItem = proposalUomItem;
                                             ValueTextbox.Text = currentProposal.Value;
 
 
@@ -653,7 +653,7 @@ namespace Briletia
 
                                                 ProposalDetailsItemSource.Add(ProposalStatusDateDatePicker);
 
-                                                bool b = false;
+                                                bool isOpen = false;
 
                                                 proposalstatusid = currentProposal.ProposalStatus;
                                                 // Proposal statuses 3 and 4 lock the whole proposal:
@@ -661,13 +661,13 @@ namespace Briletia
                                                 // stays hidden.
                                                 if (currentProposal.ProposalStatus == 3 || currentProposal.ProposalStatus == 4)
                                                 {
-                                                    b = false;
+                                                    isOpen = false;
                                                 }
                                                 else
                                                 {
-                                                    b = true;
+                                                    isOpen = true;
                                                 }
-                                                if (b)
+                                                if (isOpen)
                                                 {
                                                     //Start: PO owner is not allowed to make change in AssignedTo and ResponsibleOwner Section
                                                     foreach (var item in ProposalDetailsItemSource)

@@ -159,13 +159,13 @@ namespace Briletia
                 #endregion
                 #region Circle
                 CircleComboBox.Items = await HttpBase.GetCircles(roleID, "%", "%", "%");
-                string pID = "";
+                string circleIds = "";
                 if(CircleComboBox.Items != null && CircleComboBox.Items.Count > 0)
                 {
                     // The -1 entry stands for "all" and is left out. For example, values -1, 4 and
                     // 7 give "4,7".
-                    pID = string.Join(",", CircleComboBox.Items.Where(o => o.Value != -1).Select(o => o.Value));
-                    PostParameters["CircleId"] = pID;
+                    circleIds = string.Join(",", CircleComboBox.Items.Where(o => o.Value != -1).Select(o => o.Value));
+                    PostParameters["CircleId"] = circleIds;
                 }
                 #endregion
                 #region CircleTeamOwner
@@ -420,17 +420,17 @@ namespace Briletia
                 return;
             }
             UserDialog.ShowDialog(null);
-            string stitch_id = "%";
+            string groupId = "%";
             if(GroupComboBox.SelectedItem!= null)
             {
                 if (GroupComboBox.SelectedItem.Value != -1)
-                    stitch_id = GroupComboBox.SelectedItem.Value.ToString();
+                    groupId = GroupComboBox.SelectedItem.Value.ToString();
                 else
-                    stitch_id = "%";
+                    groupId = "%";
             }
 
             // item.Text is sent as is, except that "-1" is turned into "%".
-            TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", (item.Text == "-1" ? "%" : item.Text), stitch_id);
+            TensionOwnerComboBox.Items = await HttpBase.GetOwners("100", "%", (item.Text == "-1" ? "%" : item.Text), groupId);
             if(TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count >0)
             {
                 // The current user is preferred. If absent, the first owner is taken, so the owner

@@ -14,6 +14,6 @@ namespace Briletia.Code.Interfaces
         /// <summary>
         /// Both callbacks are optional; a null one means tapping that item runs nothing here.
         /// </summary>
-        void ShowActionSheetAlert(string title, string cancelstr, string item1, string item2, Action item1Clicked = null, Action item2Clikced = null);
+        void ShowActionSheetAlert(string title, string cancelstr, string item1, string item2, Action item1Clicked = null, Action item2Clicked = null);
     }
 }
