@@ -482,14 +482,14 @@ namespace Briletia
 
                         ProposalStatusComboBox.Items = await HttpBase.GetLibrary("TensionStatus");
 
-                        string _strResult = await HttpBase.GetHttpResponse("getProposalDetailsByProposalId", PostParameters, null);
+                        string reply = await HttpBase.GetHttpResponse("getProposalDetailsByProposalId", PostParameters, null);
                         // The service returns this exact text on failure instead of an error
                         // status, so it is treated the same as an empty reply.
-                        if (!string.IsNullOrEmpty(_strResult) && _strResult != Constants.ERROR_STRING)
+                        if (!string.IsNullOrEmpty(reply) && reply != Constants.ERROR_STRING)
                         {
                             try
                             {
-                                var result = JsonConvert.DeserializeObject<ProposalDetailsResponse>(_strResult);
+                                var result = JsonConvert.DeserializeObject<ProposalDetailsResponse>(reply);
                                 if (result != null)
                                 {
                                     // Assumes Table holds at least one row. An empty Table throws,
@@ -877,21 +877,21 @@ namespace Briletia
 
             UserDialog.ShowDialog();
 
-            var _str = await HttpBase.GetHttpResponse("UpdateProposalDetails", PostParameters, null);
-            if (!string.IsNullOrEmpty(_str))
+            var result = await HttpBase.GetHttpResponse("UpdateProposalDetails", PostParameters, null);
+            if (!string.IsNullOrEmpty(result))
             {
-                if (_str != Constants.ERROR_STRING)
+                if (result != Constants.ERROR_STRING)
                 {
                     // The service reports success with the exact reply "1". Any other reply counts
                     // as failure.
-                    if (_str == "1")
+                    if (result == "1")
                     {
                         // On success the screen is asked to pop, and an UpdateMessenger tagged
                         // "Smart Proposal" is published so subscribers can refresh.
                         this.ShowViewModel<ProposalDetailsViewModel>(new { pop = "pop" });
                         UserDialog.ShowAlert("Smart Proposal updated");
-                        UpdateMessenger _updateMessenger = new UpdateMessenger(this, Constants.SMART_PROPOSAL);
-                        Mvx.Resolve<IMvxMessenger>().Publish(_updateMessenger);
+                        UpdateMessenger updateMessenger = new UpdateMessenger(this, Constants.SMART_PROPOSAL);
+                        Mvx.Resolve<IMvxMessenger>().Publish(updateMessenger);
                     }
                     else
                     {

@@ -64,25 +64,25 @@ namespace Briletia.Code.ViewModels
                     UserDialog.ShowAlert("Please enter Comment");
                     return;
                 }
-                var posttens = new Dictionary<string, string>();
-                posttens.Add("TensionId", tensionID.ToString());
-                posttens.Add("ProposalId", proposalID.ToString());
-                posttens.Add("ProposalStatus", proposalstatusID.ToString());
-                posttens.Add("ProposalRemarks", CommentText);
+                var postParameters = new Dictionary<string, string>();
+                postParameters.Add("TensionId", tensionID.ToString());
+                postParameters.Add("ProposalId", proposalID.ToString());
+                postParameters.Add("ProposalStatus", proposalstatusID.ToString());
+                postParameters.Add("ProposalRemarks", CommentText);
                 // Throws if no login response is held or its Table is empty; the catch below
                 // shows the failure alert.
-                posttens.Add("CreatedBy", Constants.LoginResponseObj.Table[0].GLOBALID);
+                postParameters.Add("CreatedBy", Constants.LoginResponseObj.Table[0].GLOBALID);
 
                 UserDialog.ShowDialog();
 
                 var httpResp = await HttpBase.GetHttpResponse("Nll_InsertProposalRemarks"
-                   , posttens);
+                   , postParameters);
 
                 // HttpBase returns ERROR_STRING when the call fails, so that text counts as failure.
                 if (!string.IsNullOrEmpty(httpResp) && httpResp != Constants.ERROR_STRING)
                 {
-                    var newTenDeserialized = JsonConvert.DeserializeObject<NewTenReponse>(httpResp);
-                    if (newTenDeserialized != null)
+                    var reply = JsonConvert.DeserializeObject<NewTenReponse>(httpResp);
+                    if (reply != null)
                     {
                         // The "pop" parameter is passed to close this screen after the post
                         // succeeds.
