@@ -429,11 +429,11 @@ namespace Briletia
                         // The role is resolved for this user, circle, tension and proposal, so it
                         // must run after circleID is known. Every list load and edit rule that
                         // follows depends on it.
-                        var strid = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, circleID.ToString(), tensionID.ToString(), proposalID.ToString());
+                        var role = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, circleID.ToString(), tensionID.ToString(), proposalID.ToString());
 
                         // The role is also stored in the shared Constants, so other screens see
                         // the role resolved for this record.
-                        Constants.RoleID = roleID = strid;
+                        Constants.RoleID = roleID = role;
 
                         // A failure while loading the role-specific lists is swallowed, and
                         // loading carries on with the customer, product and lookup lists.

@@ -395,8 +395,7 @@ namespace Briletia
 						var roleid = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, "0", "0", "0");
 
 						{
-							var grouplist = await HttpBase.GetGroups(roleid, "%");
-							GroupComboBox.Items = grouplist;
+							GroupComboBox.Items = await HttpBase.GetGroups(roleid, "%");
 
 							if (!string.IsNullOrEmpty(circleGid) && circleGid != "%")
 							{
@@ -408,8 +407,7 @@ namespace Briletia
 							}
 						}
 						{
-							var list = await HttpBase.GetCircles("100", "%", "%", "%");
-							CircleComboBox.Items = list;
+							CircleComboBox.Items = await HttpBase.GetCircles("100", "%", "%", "%");
 
 							if (!string.IsNullOrEmpty(circleId) && circleId != "%")
 							{
@@ -420,16 +418,15 @@ namespace Briletia
 						}
 
 						{
-							var Rolelist = await HttpBase.GetOwners("100", "%", "%", "%");
-							ResponsibilityComboBox.Items = Rolelist;
+							ResponsibilityComboBox.Items = await HttpBase.GetOwners("100", "%", "%", "%");
 
 							if (string.IsNullOrEmpty(tensionOwner))
 							{
 								// The user's global id is the owner's value with the "000"
 								// prefix that GetOwnerValue adds.
-								var myrole = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
-								if (myrole != null)
-									ResponsibilityComboBox.SelectedItem = myrole;
+								var mySelfItem = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
+								if (mySelfItem != null)
+									ResponsibilityComboBox.SelectedItem = mySelfItem;
 							}
 							else if (!string.IsNullOrEmpty(tensionOwner) && tensionOwner != "%")
 							{
@@ -440,8 +437,7 @@ namespace Briletia
 						}
 
 						{
-							var Statuslist = await HttpBase.GetLibrary("TensionStatus");
-							StatusComboBox.Items = Statuslist;
+							StatusComboBox.Items = await HttpBase.GetLibrary("TensionStatus");
 
 							if (!string.IsNullOrEmpty(finalStatus) && finalStatus != "")
 							{
@@ -558,8 +554,7 @@ namespace Briletia
 						var roleid = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, "0", "0", "0");
 
 						{
-							var grouplist = await HttpBase.GetGroups(roleid, "%");
-							GroupComboBox.Items = grouplist;
+							GroupComboBox.Items = await HttpBase.GetGroups(roleid, "%");
 
 							if (!string.IsNullOrEmpty(circleGid) && circleGid != "%")
 							{
@@ -569,8 +564,7 @@ namespace Briletia
 							}
 						}
 						{
-							var list = await HttpBase.GetCircles("100", "%", "%", "%");
-							CircleComboBox.Items = list;
+							CircleComboBox.Items = await HttpBase.GetCircles("100", "%", "%", "%");
 
 							if (!string.IsNullOrEmpty(circleId) && circleId != "%")
 							{
@@ -581,14 +575,13 @@ namespace Briletia
 						}
 
 						{
-							var Rolelist = await HttpBase.GetOwners("100", "%", "%", "%");
-							ResponsibilityComboBox.Items = Rolelist;
+							ResponsibilityComboBox.Items = await HttpBase.GetOwners("100", "%", "%", "%");
 
 							if (string.IsNullOrEmpty(tensionOwner))
 							{
-								var myrole = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
-								if (myrole != null)
-									ResponsibilityComboBox.SelectedItem = myrole;
+								var mySelfItem = ResponsibilityComboBox.Items.FirstOrDefault(o => Constants.LoginResponseObj.Table[0].GLOBALID == "000" + o.Value);
+								if (mySelfItem != null)
+									ResponsibilityComboBox.SelectedItem = mySelfItem;
 							}
 							else if (!string.IsNullOrEmpty(tensionOwner) && tensionOwner != "%")
 							{
@@ -599,8 +592,7 @@ namespace Briletia
 						}
 
 						{
-							var Statuslist = await HttpBase.GetLibrary("TensionStatus");
-							StatusComboBox.Items = Statuslist;
+							StatusComboBox.Items = await HttpBase.GetLibrary("TensionStatus");
 
 							if (!string.IsNullOrEmpty(finalStatus) && finalStatus != "")
 							{
@@ -678,14 +670,14 @@ namespace Briletia
 		}
 		async Task GetAllProposalData(string str, Dictionary<string, string> postParameters)
 		{
-			var successMessage = await HttpBase.GetHttpResponse(str, postParameters);
+			var response = await HttpBase.GetHttpResponse(str, postParameters);
 			// An empty reply or the service's generic error text is treated as no result and
 			// leaves the current list untouched without an alert.
-			if (!string.IsNullOrEmpty(successMessage) && successMessage != Constants.ERROR_STRING)
+			if (!string.IsNullOrEmpty(response) && response != Constants.ERROR_STRING)
 			{
 				try
 				{
-					ProposalListResponse result = JsonConvert.DeserializeObject<ProposalListResponse>(successMessage);
+					ProposalListResponse result = JsonConvert.DeserializeObject<ProposalListResponse>(response);
 					if (result != null)
 					{
 						// The list is replaced as a whole collection so the binding refreshes

@@ -303,20 +303,15 @@ namespace Briletia
 
                 try
                 {
-                    var RoleId = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, "", "", "");
-                    roleID = RoleId;
+                    roleID = await HttpBase.GetRoleID(Constants.LoginResponseObj.Table[0].GLOBALID, "", "", "");
 
-                    var itemslist = await HttpBase.GetLibrary("TensionStatus", true);
-                    StatusComboBox.Items = itemslist;
+                    StatusComboBox.Items = await HttpBase.GetLibrary("TensionStatus", true);
 
-                    itemslist = await HttpBase.GetSecretaries(true);
-                    SecretaryComboBox.Items = itemslist;
+                    SecretaryComboBox.Items = await HttpBase.GetSecretaries(true);
 
-                    itemslist = await HttpBase.GetGroups_Version1("100", "%", true);
-                    GroupComboBox.Items = itemslist;
+                    GroupComboBox.Items = await HttpBase.GetGroups_Version1("100", "%", true);
 
-                    itemslist = await HttpBase.GetCircles_Version1("100", "%", "%", "%", true);
-                    CircleComboBox.Items = itemslist;
+                    CircleComboBox.Items = await HttpBase.GetCircles_Version1("100", "%", "%", "%", true);
 
                     string circleId = "";
                     if (CircleComboBox.Items != null && CircleComboBox.Items.Count > 0)
@@ -328,8 +323,7 @@ namespace Briletia
                         PostParameters["CircleId"] = circleId;
                     }
 
-                    itemslist = await HttpBase.GetOwners(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%", true);
-                    TensionOwnerComboBox.Items = itemslist;
+                    TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, Constants.LoginResponseObj.Table[0].GLOBALID, "%", "%", true);
 
                     // Preselects the owner whose value, with the "000" prefix, is the user's
                     // GLOBALID.
@@ -521,8 +515,7 @@ namespace Briletia
                 UserDialog.ShowDialog(null);
 
                 // A Text of "-1" is the "all" entry and becomes the "%" wildcard.
-                var itemslist = await HttpBase.GetOwners(roleID, "%", item.Text == "-1" ? "%" : item.Text, "%", true);
-                TensionOwnerComboBox.Items = itemslist;
+                TensionOwnerComboBox.Items = await HttpBase.GetOwners(roleID, "%", item.Text == "-1" ? "%" : item.Text, "%", true);
 
                 if (TensionOwnerComboBox.Items != null && TensionOwnerComboBox.Items.Count > 0)
                 {
@@ -608,16 +601,14 @@ namespace Briletia
 
                 // The secretary text goes through GetOwnerValue. For example, "42" becomes
                 // "00042", and "-1" or an empty value becomes "%".
-                var itemslist = await HttpBase.GetGroups_Version1("101", GetOwnerValue(item.Text), true);
-                GroupComboBox.Items = itemslist;
+                GroupComboBox.Items = await HttpBase.GetGroups_Version1("101", GetOwnerValue(item.Text), true);
 
                 if (GroupComboBox.Items != null && GroupComboBox.Items.Count > 0)
                 {
                     GroupComboBox.SelectedItem = GroupComboBox.Items[0];
                 }
 
-                itemslist = await HttpBase.GetCircles_Version1("101", item.Text == "-1" ? "%" : GetOwnerValue(item.Text), "%", "%", true);
-                CircleComboBox.Items = itemslist;
+                CircleComboBox.Items = await HttpBase.GetCircles_Version1("101", item.Text == "-1" ? "%" : GetOwnerValue(item.Text), "%", "%", true);
 
                 if (CircleComboBox.Items != null && CircleComboBox.Items.Count > 0)
                 {
@@ -660,8 +651,7 @@ namespace Briletia
                 if (SecretaryComboBox.SelectedItem != null)
                     ownerGLOBALID = GetOwnerValue(SecretaryComboBox.SelectedItem.Value.ToString());
 
-                var itemslist = await HttpBase.GetCircles_Version1("101", ownerGLOBALID, "%", item.Text == "-1" ? "%" : item.Text, true);
-                CircleComboBox.Items = itemslist;
+                CircleComboBox.Items = await HttpBase.GetCircles_Version1("101", ownerGLOBALID, "%", item.Text == "-1" ? "%" : item.Text, true);
 
                 if (CircleComboBox.Items != null && CircleComboBox.Items.Count > 0)
                 {
