@@ -3,8 +3,8 @@
  * settings store. The fragment inflates its layout, fills a list from the view model's
  * HomeScreenMenuItems and loads the user's photo cropped to a circle. The adapter renders each
  * menu row from one fixed template and sets its text colour. The store keeps int, long, bool and
- * string settings in SharedPreferences. The fragment hands the same menu list to the adapter and
- * tells the adapter to refresh whenever the view model reports that HomeScreenMenuItems changed.
+ * string settings in SharedPreferences. The fragment tells the adapter to refresh whenever the
+ * view model reports that HomeScreenMenuItems changed.
  * All preference methods share one private preferences file, so a key written by a Set call is
  * read back by the matching Get call.
  */
@@ -46,9 +46,8 @@ namespace Briletia.Droid
             // view model of any other type throws further down.
             currentVM = ViewModel as SideMenuViewModel;
             var menuListView = view.FindViewById<MvvmCross.Binding.Droid.Views.MvxListView>(Resource.Id.menuListView);
-            // The adapter receives the very list object held in HomeScreenMenuItems, while
-            // MenuAdapter reads rows by position from its bound items.
-            adapter = new MenuAdapter(Activity, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext, currentVM.HomeScreenMenuItems);
+            // The adapter's rows come from the items the layout binds, HomeScreenMenuItems.
+            adapter = new MenuAdapter(Activity, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext);
             menuListView.Adapter = adapter;
             ImageView imageView = view.FindViewById<ImageView>(Resource.Id.iv_profile_image);
             // Glide loads UserImageUrl asynchronously and applies a circle crop before placing the
@@ -83,15 +82,12 @@ namespace Briletia.Droid
     }
 
     /// <summary>
-    /// Menu list adapter whose GetView inspects each row's MenuViewItem; it also keeps the list it
-    /// was made with.
+    /// Menu list adapter whose GetView inspects each row's MenuViewItem.
     /// </summary>
     public class MenuAdapter : MvvmCross.Binding.Droid.Views.MvxAdapter
     {
-        private readonly System.Collections.IList _itemsSource;
-        public MenuAdapter(Android.Content.Context context, MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext bindingContext, System.Collections.IList itemSource) : base(context, bindingContext)
+        public MenuAdapter(Android.Content.Context context, MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext bindingContext) : base(context, bindingContext)
         {
-            _itemsSource = itemSource;
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
